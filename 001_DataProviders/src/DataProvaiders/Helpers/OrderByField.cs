@@ -1,0 +1,25 @@
+using DataProviders.Enums;
+
+namespace DataProvaiders.Helpers
+{
+    /// <summary>
+    /// Its ToString output is inserted directly into an ORDER BY clause.
+    /// </summary>
+    public class OrderByField
+    {
+        public string FieldName { get; set; }
+        public SortingOrder SortingDiretcion { get; set; }
+
+        public OrderByField(string fieldName, SortingOrder sortingDirection)
+        {
+            FieldName = fieldName;
+            SortingDiretcion = sortingDirection;
+        }
+
+        public override string ToString()
+        {
+            // Both parts go into SQL unchanged; the direction uses its enum name.
+            return string.Format("{0} {1}", FieldName, SortingDiretcion);
+        }
+    }
+}

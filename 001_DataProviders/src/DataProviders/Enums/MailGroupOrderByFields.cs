@@ -1,0 +1,11 @@
+namespace DataProviders.Enums
+{
+    /// <summary>
+    /// These are the fields a mail group list can be sorted by.
+    /// </summary>
+    public enum MailGroupOrderByFields
+    {
+        LastMailDateTime,
+        Subject
+    }
+}

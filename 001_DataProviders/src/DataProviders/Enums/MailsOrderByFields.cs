@@ -1,0 +1,10 @@
+namespace DataProviders.Enums
+{
+    /// <summary>
+    /// Address is the only sort field defined for mails here.
+    /// </summary>
+    public enum MailsOrderByFields
+    {
+        Address
+    }
+}
