@@ -78,6 +78,8 @@ namespace Mimetia.VisioTask.OutlookInterop
 					
 					// A new instance is about to be created, so objects tied to the previous one
 					// are dropped first.
+					OutlookApplication = null;
+					OutlookNameSpace = null;
 					keepAliveInspector = null;
 					keepAliveMailItem  = null;
 					advancedSearchCompleteHandler	= null;

@@ -45,7 +45,11 @@ namespace Mimetia.VisioTask.OutlookInterop
 		public void Stop()
 		{
 			// Exit is queued behind pending tasks, so they run first. Join then waits for the
-			// thread to end.
+			// thread to end. A thread never started has nothing to stop.
+			if (m_thread.ThreadState == ThreadState.Unstarted)
+			{
+				return;
+			}
 			AddTask(new OutlookThreadTask(OutlookThreadTask.TaskType.Exit));
 			m_thread.Join();
 		}

@@ -65,8 +65,9 @@ namespace Mimetia.VisioTask.OutlookInterop
 				application = new ApplicationClass();
 			}
 
+			// The search event hook moves from the previous Application object to this one.
+			RemoveAdvancedSearchCompleteHandler();
 			m_application = application;
-			// Hooks the search event at most once per wrapper, guarded by the handler field.
 			SetAdvancedSearchCompleteHandler();
 
 			return true;
@@ -201,14 +202,19 @@ namespace Mimetia.VisioTask.OutlookInterop
 		public IEnumerable<OutlookItemWrapper> ProcessSearchResults()
 		{
 			// As an iterator, this takes and clears the stored result on the first MoveNext, not
-			// at the call. Enumerate once, after AdvancedSearchCompleteEvent; otherwise search is
-			// null.
+			// at the call. Enumerate once, after AdvancedSearchCompleteEvent; otherwise it yields
+			// nothing.
 			Search search;
 
 			lock (m_syncObj)
 			{
 				search = m_lastSearchResult;
 				m_lastSearchResult = null;
+			}
+
+			if (search == null)
+			{
+				yield break;
 			}
 
 			// Sorted ascending by arrival time. Only MailItem entries are returned, each with a
@@ -225,6 +231,22 @@ namespace Mimetia.VisioTask.OutlookInterop
 
 					yield return new MailItemWrapper(itemObj as MailItem, safeMailItem);
 				}
+			}
+		}
+
+		private void RemoveAdvancedSearchCompleteHandler()
+		{
+			if (m_advancedSearchCompleteHandler != null)
+			{
+				try
+				{
+					m_application.AdvancedSearchComplete -= m_advancedSearchCompleteHandler;
+				}
+				catch (COMException)
+				{
+					// The previous Outlook is gone, and its hook with it.
+				}
+				m_advancedSearchCompleteHandler = null;
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace DataViewModels
             set
             {
                 _asyncVirtualizingCollection = value;
-                OnPropertyChanged("AsyncMailGroupsVirtualizingCollection");
+                OnPropertyChanged("AsyncVirtualizingCollection");
             }
         }
 
@@ -77,7 +77,7 @@ namespace DataViewModels
             }
         }
 
-        public List<DataWrapper<MailGroupViewModel>> SelectedItems
+        public List<DataWrapper<TItem>> SelectedItems
         {
             get;
             set;

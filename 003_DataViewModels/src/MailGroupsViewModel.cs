@@ -254,14 +254,14 @@ namespace DataViewModels
                 DataWrapper<MailGroupViewModel> mailItem = item as DataWrapper<MailGroupViewModel>;
                 if (mailItem == null || mailItem.Data == null)
                 {
-                    return;
+                    continue;
                 }
 
                 // remove focus from other mail items
                 mailItem.Data.SelectedMail = null;
                 if (mailItem.Data.Mails == null)
                 {
-                    return;
+                    continue;
                 }
                 foreach (MailViewModel mail in mailItem.Data.Mails)
                 {

@@ -128,14 +128,14 @@ namespace DataProviders
             // The SortingOrder member name is written into the SQL as it is, so those names must
             // be valid sort keywords.
             string orderByClause = mailGroupOrderBy.MailGroupOrderField == MailGroupOrderByFields.CreateDate
-                ? string.Format(" ORDER BY groupedMails.receivedTime {0} ", mailGroupOrderBy.SortingOrder.ToString())
-                : string.Format(" ORDER BY mg.subject {0} ", mailGroupOrderBy.SortingOrder.ToString());
+                ? string.Format(" ORDER BY groupedMails.receivedTime {0} ", (mailGroupOrderBy.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC"))
+                : string.Format(" ORDER BY mg.subject {0} ", (mailGroupOrderBy.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC"));
             // The inner ORDER BY decides which groups fall in the page before LIMIT is applied.
             // This outer one restores that order after the join to MailFTS, which does not keep
             // it.
             string orderBySecondClause = mailGroupOrderBy.MailGroupOrderField == MailGroupOrderByFields.CreateDate
-                ? string.Format(" ORDER BY groups.receivedTime {0} ", mailGroupOrderBy.SortingOrder.ToString())
-                : string.Format(" ORDER BY groups.subject {0} ", mailGroupOrderBy.SortingOrder.ToString());
+                ? string.Format(" ORDER BY groups.receivedTime {0} ", (mailGroupOrderBy.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC"))
+                : string.Format(" ORDER BY groups.subject {0} ", (mailGroupOrderBy.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC"));
             string trackingFilterClause = null;
             if (trackingStatus == TrackingCondition.ReplyExpired)
             {
@@ -455,9 +455,9 @@ namespace DataProviders
                            AreaGuid = mailGroupRow["areaGuid"].ToString(),
                            Key = int.Parse(mailGroupRow["groupId"].ToString()),
                            UnreadMailsCount = int.Parse(mailGroupRow["UnreadMailsCount"].ToString()),
-                           LastMailSender = mailGroupRow["senderName"].ToString(),
+                           LastMailSender = mailGroupRow["senderName"].ToString().UnEscape(),
                            LastMailStatus = (MailStatus) int.Parse(mailGroupRow["lastMailStatus"].ToString()),
-                           DisplayingSubject = mailGroupRow["displayingSubject"].ToString(),
+                           DisplayingSubject = mailGroupRow["displayingSubject"].ToString().UnEscape(),
                            EndedTasksCount =
                                string.IsNullOrEmpty(mailGroupRow["endedTasksCount"].ToString())
                                    ? 0

@@ -441,6 +441,7 @@ namespace DataProviders
                         }
 
                         mailModel.ReadStatus = newReadStatus;
+                        command.Parameters.Clear();
                         command.Parameters.Add(new SQLiteParameter("@unread", DbType.Int32) { Value = (int)mailModel.ReadStatus });
                         command.Parameters.Add(new SQLiteParameter("@mailStatus", DbType.Int32) { Value = (int)mailModel.MailStatus });
                         command.Parameters.Add(new SQLiteParameter("@mailGuid", DbType.String) { Value = mailModel.Guid });
@@ -473,6 +474,7 @@ namespace DataProviders
                 {
                     if (!string.IsNullOrEmpty(recipient))
                     {
+                        command.Parameters.Clear();
                         command.Parameters.Add(new SQLiteParameter("@mailId", DbType.Int32) { Value = mailId });
                         command.Parameters.Add(new SQLiteParameter("@recipientAddress", DbType.String) { Value = recipient });
                         ExecuteNonQuery(command);
@@ -536,26 +538,26 @@ namespace DataProviders
                 ? MailSendReceiveType.Undefined
                 : (MailSendReceiveType)int.Parse(mailRow["isIncoming"].ToString());
 
-            // ReceivedTime is parsed from text with the current culture. Only Subject is
-            // unescaped; DisplayingSubject comes from parsedSubject as stored.
+            // ReceivedTime is parsed from text with the current culture. The text columns that the
+            // program stores escaped are unescaped here.
             return new MailModel(sendReceiveType)
             {
                 Key = int.Parse(mailRow["mailId"].ToString()),
                 Guid = mailRow["mailGuid"].ToString(),
-                SenderName = mailRow["senderName"].ToString(),
+                SenderName = mailRow["senderName"].ToString().UnEscape(),
                 ReceivedTime = DateTime.Parse(mailRow["receivedTime"].ToString()),
                 ReadStatus = (ReadStatus)int.Parse(mailRow["unread"].ToString()),
                 MailStatus = (MailStatus)int.Parse(mailRow["mailstatus"].ToString()),
                 Subject = mailRow["subject"].ToString().UnEscape(),
                 EntryId = mailRow["entryId"].ToString(),
-                DisplayingSubject = mailRow["displayingSubject"].ToString(),
+                DisplayingSubject = mailRow["displayingSubject"].ToString().UnEscape(),
                 AreaGuid = mailRow["areaGuid"].ToString(),
                 GroupGuid = mailRow["groupGuid"].ToString(),
                 InRecycle = int.Parse(mailRow["inRecycle"].ToString()),
                 EndedTasksCount = int.Parse(mailRow["endedTasksCount"].ToString()),
                 NotEndedAndOverdueTasksCount = int.Parse(mailRow["notEndedAndOverdueTasksCount"].ToString()),
                 NotEndedAndNotOverdueTasksCount = int.Parse(mailRow["notEndedAndNotOverdueTasksCount"].ToString()),
-                SenderAddress = mailRow["senderAddress"].ToString()
+                SenderAddress = mailRow["senderAddress"].ToString().UnEscape()
             };
         }
 
@@ -571,10 +573,13 @@ namespace DataProviders
                 case MailsOrderByFields.Address:
                     orderByField = "senderAddress";
                     break;
+                case MailsOrderByFields.OrderByReceivedDateField:
+                    orderByField = "receivedTime";
+                    break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(mailGroupOrderByField));
             }
-            return $" {orderByField} {mailGroupOrderByField.SortingOrder.ToString()} ";
+            return $" {orderByField} {(mailGroupOrderByField.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC")} ";
         }
     }
 }

@@ -259,7 +259,7 @@ namespace DataViewModels.TimeTableViewModels
             if (cell == null) return;
 
             subtaskItem.CategoryId = _categoryId;
-            subtaskItem.ScheduledDate = tableColum.StartDate;
+            subtaskItem.ScheduledDate = tableColum.StartDate == DateTime.MinValue ? tableColum.EndDate : tableColum.StartDate;
 
             int prio = 0;
             // Priorities are renumbered from 0 at the bottom row upward, so the top row gets the
@@ -363,6 +363,7 @@ namespace DataViewModels.TimeTableViewModels
     public class SubtaskIsDroppedEventArg : EventArgs
     {
         public TimeTableCellViewModel DropedCell { get; set; }
+        public ISubtaskViewModel Subtask { get; set; }
         /// <summary>
         /// CategoryItemViewModel sets ColumNumber from the dropped cell's position before passing
         /// the event on.

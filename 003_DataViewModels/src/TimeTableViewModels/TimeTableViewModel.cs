@@ -262,7 +262,7 @@ namespace DataViewModels.TimeTableViewModels
             var todayColumn = new TimeTableColum("Today", createDt.BeginDay(), createDt.EndDay());
             columns.Add(todayColumn);
 
-            var tomorrowColumn = new TimeTableColum("Tomorrow", createDt.AddDays(1).BeginDay(), _createdDate.AddDays(1).EndDay());
+            var tomorrowColumn = new TimeTableColum("Tomorrow", createDt.AddDays(1).BeginDay(), createDt.AddDays(1).EndDay());
             columns.Add(tomorrowColumn);
 
             // On Saturday and Sunday there is no "This week" column.
@@ -286,7 +286,7 @@ namespace DataViewModels.TimeTableViewModels
 
             columns.Add(nextWeekColumn);
 
-            var laterColumn = new TimeTableColum("Later", _createdDate.AddDays(14).BeginWeek(), DateTime.MaxValue);
+            var laterColumn = new TimeTableColum("Later", createDt.AddDays(14).BeginWeek(), DateTime.MaxValue);
             columns.Add(laterColumn);
 
             return columns;
@@ -373,6 +373,7 @@ namespace DataViewModels.TimeTableViewModels
 
         public void Dispose()
         {
+            _areasManager.AreasChangedEvent -= AreasManagerOnAreasChangedEvent;
             DisposeCategories();
         }
 

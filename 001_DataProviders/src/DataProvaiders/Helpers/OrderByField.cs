@@ -19,7 +19,7 @@ namespace DataProvaiders.Helpers
         public override string ToString()
         {
             // Both parts go into SQL unchanged; the direction uses its enum name.
-            return string.Format("{0} {1}", FieldName, SortingDiretcion);
+            return string.Format("{0} {1}", FieldName, SortingDiretcion == SortingOrder.Desc ? "DESC" : "ASC");
         }
     }
 }

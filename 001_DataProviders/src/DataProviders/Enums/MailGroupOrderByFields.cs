@@ -6,6 +6,11 @@ namespace DataProviders.Enums
     public enum MailGroupOrderByFields
     {
         LastMailDateTime,
-        Subject
+        Subject,
+        // Names used by the callers for the same fields.
+        CreateDate = LastMailDateTime,
+        LatestReceivedTime = LastMailDateTime,
+        modifyDate = LastMailDateTime,
+        subject = Subject
     }
 }

@@ -29,6 +29,36 @@ namespace DataProviders.Enums
         // Статусы доступа к почте
         MailTransmitting = 40, // Пересылается
         MeetingTransmitting = 41,
+
+        // Statuses with no counterpart above.
+        Outbox = 50,
+        PostInbox = 51,
+        dummy_sent = 60,
+        dummy_notSentYet = 61,
+        dummy_sentReport = 62,
+        dummy_notSentReport = 63,
+        dummy_notDownloaded = 64,
+        Imap = 70,
+        Pop = 71,
+
+        // Names used by the callers for the same statuses.
+        unsorted = UndefinedStatus,
+        sendedMail = MailSended,
+        Sent = MailSended,
+        receivedMail = MailReceivedUnread,
+        Inbox = MailReceivedUnread,
+        readedMail = MailReceivedRead,
+        PreInbox = MailReceivedRead,
+        replyedMail = MailReplied,
+        forwardedMail = MailForwarded,
+        shortMailDataLoaded = MailHeaderOnly,
+        meetingRequestOnCalendar = MeetingItem,
+        meetingRequestShortItem = MeetingHeaderOnly,
+        deliveryReceipt = ReportItem,
+        deliveryReceiptShortItem = ReportHeaderOnly,
+        sendedMailButFromExtApp = MailTransmitting,
+        SentAndUnreceived = MailTransmitting,
+        meetingRequestOnCalendarButFromExtApp = MeetingTransmitting,
         
     }
 }

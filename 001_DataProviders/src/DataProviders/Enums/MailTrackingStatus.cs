@@ -10,6 +10,13 @@ namespace DataProviders.Enums
         WaitReply = 2,
         ReplyReceived = 1,
         NoTracking = 0,
-        ReplyExpired = 3
+        ReplyExpired = 3,
+        // Names used by the callers for the same states. A received mail whose tracking is
+        // unknown is not tracked.
+        None = NoTracking,
+        unknown = NoTracking,
+        WhaitingReply = WaitReply,
+        WhaitingReplyOverdue = ReplyExpired,
+        WhaitingReplying = ReplyReceived
     }
 }

@@ -5,6 +5,9 @@ namespace DataProviders.Enums
     /// </summary>
     public enum MailsOrderByFields
     {
-        Address
+        Address,
+        OrderByReceivedDateField,
+        // Name used by the callers for the same field.
+        sender = Address
     }
 }

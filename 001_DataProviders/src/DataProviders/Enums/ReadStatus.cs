@@ -8,6 +8,10 @@ namespace DataProviders.Enums
     {
         Unread = 1,
         Read = 0,
-        None = 2
+        None = 2,
+        // Names used by the callers for the same filters.
+        All = None,
+        allMails = None,
+        unreadMail = Unread
     }
 }

@@ -6,6 +6,11 @@ namespace DataProviders.Enums
     public enum SortingOrder
     {
         Asc = 0,
-        Desc = 1
+        Desc = 1,
+        // Names used by the callers for the same orders. They are not SQL keywords, so the SQL
+        // is written from the value, not from the name.
+        asc = Asc,
+        Ascending = Asc,
+        Descending = Desc
     }
 }

@@ -9,6 +9,11 @@ namespace DataProviders.Enums
         Ended = 0,
         Tracking = 1,
         ReplyExpired = 2,
-        Non = 3
+        Non = 3,
+        // Names used by the callers for the same conditions.
+        ReplyReceived = Ended,
+        All = Non,
+        OnlyTracking = Tracking,
+        OnlyThoseRequiringOntrol = ReplyExpired
     }
 }

@@ -96,9 +96,9 @@ namespace DataProviders.Models
         }
 
         /// <summary>
-        /// Only received mails, or mails of type Non, can be tracked. Other types are excluded.
+        /// Only received and sent mails can be tracked. Other types are excluded.
         /// </summary>
-        public bool IsAvailableForTracking { get { return (MailType == MailSendReceiveType.Received || MailType == MailSendReceiveType.Non) ? true : false; } }
+        public bool IsAvailableForTracking { get { return (MailType == MailSendReceiveType.Received || MailType == MailSendReceiveType.Sended) ? true : false; } }
 
         /// <summary>
         /// IsMarkedForTracking - флаг, указывающий, что это письмо является письмом по которому надо вести отслеживания  (не путать с признаком IsParentForTracking, что в письме есть задача ведения отслеживания, но само письмо отслеживаться не будет)

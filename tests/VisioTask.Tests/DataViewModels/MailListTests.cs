@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using DataProvaiders.Helpers;
+using DataProviders;
+using DataProviders.Enums;
+using DataProviders.Models;
+using DataViewModels.VirtualizList;
+using Xunit;
+
+namespace VisioTask.Tests.DataViewModels
+{
+    /// <summary>
+    /// The mail lists of 003 through the classes they call: MailGroupsProvaider, MailGroupViewModel
+    /// and MailViewModel hold WPF values (Color, Thickness) and can't be loaded here, so the
+    /// virtual list pages 001's groups as MailGroupsProvaider fetches them, and the 001 calls are
+    /// made with the arguments the view models pass.
+    /// </summary>
+    public class MailListTests
+    {
+        private const int PageSize = 2;
+
+        /// <summary>
+        /// Pages the groups of an area the way MailGroupsProvaider does, without its colours.
+        /// </summary>
+        private sealed class GroupsPages : IItemsProvider<MailGroupModel>
+        {
+            private readonly MailGroupDataProvider _groups = new MailGroupDataProvider();
+            private int _count;
+
+            public ReadStatus ReadStatus = ReadStatus.All;
+            public TrackingCondition Tracking = TrackingCondition.All;
+
+            public GroupsPages()
+            {
+                _count = FetchCount();
+            }
+
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+            public event EventHandler DataChangedEvent;
+
+            public int Count => _count;
+
+            private int FetchCount() => _groups.GetMaiGroupsCount("A", ReadStatus, null, Tracking);
+
+            public IList<MailGroupModel> FetchRange(int startIndex, int pageCount, out int overallCount)
+            {
+                overallCount = _count;
+                var order = new MailGroupOrderByField(MailGroupOrderByFields.LatestReceivedTime, SortingOrder.Desc);
+                return _groups.GetMailGroups("A", startIndex, pageCount, order, ReadStatus, null, Tracking).ToList();
+            }
+
+            public void UpdateItems()
+            {
+                _count = FetchCount();
+                DataChangedEvent?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        private static int Mail(TestDatabase db, string guid, string group, int minute, bool unread, MailSendReceiveType type = MailSendReceiveType.Received)
+        {
+            string received = new DateTime(2026, 12, 1, 8, minute, 0).ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture);
+            long id = (long)db.Execute(
+                "INSERT INTO MailData (mailGuid, entryId, areaGuid, groupGuid, receivedTime, unread, parsedSubject, isIncoming, mailStatus) " +
+                "VALUES (@mail, @mail, 'A', @group, @received, @unread, @mail, @type, 3); SELECT last_insert_rowid();",
+                "@mail", guid, "@group", group, "@received", received, "@unread", unread ? 1 : 0, "@type", (int)type);
+            db.Execute("INSERT INTO MailFTS (rowid, mailId, subject, body, senderName, senderAddress) VALUES (@id, @id, @mail, '', 'Sender', @address)",
+                "@id", id, "@mail", guid, "@address", guid + "@example.com");
+            db.Execute("INSERT INTO MailGroupData (mailGroupGuid, areaGuid, subject) " +
+                "SELECT @group, 'A', @group WHERE NOT EXISTS (SELECT 1 FROM MailGroupData WHERE mailGroupGuid = @group)", "@group", group);
+            return (int)id;
+        }
+
+        private static IList<string> PageOf(AsyncVirtualizingCollection<MailGroupModel> groups, int index)
+        {
+            using (var loaded = new ManualResetEventSlim())
+            {
+                EventHandler<ItemsLoadedEventArgs<MailGroupModel>> handler = (sender, e) =>
+                {
+                    if (e.Items.Any(item => item.Index == index)) loaded.Set();
+                };
+                groups.ItemsLoadedEvent += handler;
+                DataWrapper<MailGroupModel> slot = groups[index];
+                Assert.True(slot.Data != null || loaded.Wait(10000));
+                groups.ItemsLoadedEvent -= handler;
+                return groups.Pages[index / PageSize].Items.Select(item => item.Data.Guid).ToList();
+            }
+        }
+
+        [Fact]
+        public void GroupList_PagesTheAreasGroups_WithUnreadAndTrackingFilters()
+        {
+            using (var db = new TestDatabase())
+            {
+                Mail(db, "m1", "g1", 1, true);
+                Mail(db, "m2", "g2", 2, false);
+                int tracked = Mail(db, "m3", "g3", 3, true);
+                Mail(db, "other", "gB", 4, true);
+                db.Execute("UPDATE MailData SET areaGuid = 'B' WHERE groupGuid = 'gB'; UPDATE MailGroupData SET areaGuid = 'B' WHERE mailGroupGuid = 'gB'");
+                db.Execute("UPDATE MailData SET mailTrackingStatus = 2 WHERE mailId = @id; " +
+                    "INSERT INTO MailTrackingTask (trackingMailId, startDate, endDate, correspondentAddress) VALUES (@id, @start, @end, 'x@example.com')",
+                    "@id", tracked, "@start", DateTime.Now, "@end", DateTime.Now.AddDays(1));
+
+                var pages = new GroupsPages();
+                var groups = new AsyncVirtualizingCollection<MailGroupModel>(pages, PageSize, 60000);
+                int resets = 0;
+                ((INotifyCollectionChanged)groups).CollectionChanged += (sender, e) => resets += e.Action == NotifyCollectionChangedAction.Reset ? 1 : 0;
+
+                Assert.Equal(3, groups.Count);
+                Assert.Equal(new[] { "g3", "g2" }, PageOf(groups, 0));
+                Assert.Equal(new[] { "g1" }, PageOf(groups, 2));
+
+                pages.ReadStatus = ReadStatus.Unread;
+                pages.UpdateItems();
+                Assert.Equal(1, resets);
+                Assert.Empty(groups.Pages);
+                Assert.Equal(2, groups.Count);
+                Assert.Equal(new[] { "g3", "g1" }, PageOf(groups, 1));
+
+                pages.ReadStatus = ReadStatus.All;
+                pages.Tracking = TrackingCondition.OnlyTracking;
+                pages.UpdateItems();
+                Assert.Single(groups);
+                Assert.Equal(new[] { "g3" }, PageOf(groups, 0));
+            }
+        }
+
+        [Fact]
+        public void GroupMails_AndTheFlatMailList_ComeInTheOrdersTheViewModelsAskFor()
+        {
+            using (var db = new TestDatabase())
+            {
+                Mail(db, "old", "g1", 0, false);
+                Mail(db, "new", "g1", 5, true);
+                Mail(db, "middle", "g2", 3, false);
+                var mails = new MailsDataProvider();
+
+                // MailGroupViewModel.LoadMails and LastMail, for a bold (unread only) and a plain group.
+                var newestFirst = new OrderByField("receivedTime", SortingOrder.Desc);
+                Assert.Equal(new[] { "new", "old" }, mails.GetMails("g1", newestFirst, ReadStatus.None, null, TrackingCondition.All).Select(m => m.Guid));
+                Assert.Equal(new[] { "new" }, mails.GetMails("g1", newestFirst, ReadStatus.Unread, null, TrackingCondition.All).Select(m => m.Guid));
+                Assert.Equal("new", mails.GetMailGroupLastMail("g1", ReadStatus.None, null, TrackingCondition.All).Guid);
+
+                // MailsViewModel's default order: by received time, oldest first.
+                var defaultOrder = new MailOrderByField(MailsOrderByFields.OrderByReceivedDateField, SortingOrder.asc);
+                Assert.Equal(3, mails.GetMailsCount("A", ReadStatus.allMails, TrackingCondition.All));
+                Assert.Equal(new[] { "old", "middle", "new" }, mails.GetMails("A", 0, 10, defaultOrder, ReadStatus.allMails, TrackingCondition.All).Select(m => m.Guid));
+                Assert.Equal(new[] { "middle" }, mails.GetMails("A", 1, 1, defaultOrder, ReadStatus.allMails, TrackingCondition.All).Select(m => m.Guid));
+            }
+        }
+
+        [Fact]
+        public void TrackingOfASentMail_StartsForEachRecipient_AndEnds()
+        {
+            using (var db = new TestDatabase())
+            {
+                int key = Mail(db, "sent", "g1", 1, false, MailSendReceiveType.Sended);
+                var mails = new MailsDataProvider();
+                mails.InsertMailRecipientAdresses(key, new[] { "r1@example.com", "r2@example.com" });
+                var tracking = new TrackingTasksDataProvider();
+
+                // What MailViewModel.ChangeTrackingStatusAsync does on the first click ...
+                MailModel mail = mails.GetMails("g1").Single();
+                Assert.Equal(MailTrackingStatus.NoTracking, mail.TrackingStatus);
+                tracking.BeginMailTracking(mail, DateTime.Now, DateTime.Now.AddDays(1));
+                tracking.LoadMailTasksCount(key, out int ended, out int pending, out int overdue);
+                Assert.Equal(new[] { 0, 2, 0 }, new[] { ended, pending, overdue });
+                Assert.Equal(MailTrackingStatus.WaitReply, mails.GetMails("g1").Single().TrackingStatus);
+
+                // ... and on the second.
+                tracking.CompliteMailTracking(key);
+                Assert.Equal(MailTrackingStatus.NoTracking, mails.GetMails("g1").Single().TrackingStatus);
+                Assert.Empty(tracking.GetTrackingTasks(key));
+            }
+        }
+    }
+}
