@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Helpers;
 
 namespace VisioTask {
     /// <summary>
@@ -56,12 +57,13 @@ namespace VisioTask {
         }
 
         /// <summary>
-        /// On .NET Framework, ProcessStartInfo hands the URL to the shell, which opens it in the
+        /// With UseShellExecute, ProcessStartInfo hands the URL to the shell, which opens it in the
         /// default browser.
         /// </summary>
         private void textBlock1_MouseDown(object sender, MouseButtonEventArgs e) {
             try {
                 System.Diagnostics.ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo("http://www.product-site.example");
+                sInfo.UseShellExecute = true;
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = sInfo;
                 p.Start();
@@ -87,6 +89,7 @@ namespace VisioTask {
         private void buttonBuy_Click(object sender, RoutedEventArgs e) {
             try {
                 System.Diagnostics.ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo("http://www.product-site.example/offer.html");
+                sInfo.UseShellExecute = true;
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = sInfo;
                 p.Start();
@@ -343,6 +346,7 @@ namespace VisioTask {
         private void tbTermsOfUse_MouseDown(object sender, MouseButtonEventArgs e) {
             try {
                 System.Diagnostics.ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo("http://www.product-site.example/License.html");
+                sInfo.UseShellExecute = true;
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = sInfo;
                 p.Start();
@@ -355,6 +359,7 @@ namespace VisioTask {
         private void buttonCheckUpdates_Click(object sender, RoutedEventArgs e) {
             try {
                 System.Diagnostics.ProcessStartInfo sInfo = new System.Diagnostics.ProcessStartInfo("http://www.product-site.example/news_updates.html");
+                sInfo.UseShellExecute = true;
                 System.Diagnostics.Process p = new System.Diagnostics.Process();
                 p.StartInfo = sInfo;
                 p.Start();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Xml.Serialization;
 using Helpers;
+using RentaTix;
 
 
 namespace VisioTask

@@ -52,6 +52,7 @@ namespace VisioTask
                 _logger.Debug("Закрываем приложение.");
                 // Если нашлись повторы:
                 this.Shutdown();
+                return;
             }
             
 

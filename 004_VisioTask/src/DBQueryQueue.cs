@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using VtDataModels;
+using DataProviders.Enums;
 using VtExtensions;
 using VtWpfLibrary;
 

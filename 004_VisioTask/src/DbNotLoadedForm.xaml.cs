@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using DataViewModels.Dictionarys;
 
 namespace VisioTask
 {
@@ -14,6 +15,9 @@ namespace VisioTask
 		{
 			m_areaCtrl = areaCtrl;
 			InitializeComponent();
+			textMessage1.Text = VtMessages.msgGenInitLoading3;
+			textMessage2.Text = "I'll open the emails of this Task as soon as they are loaded.";
+			button1.Content = "Close";
 		    if (MainWindow.mainWnd != null) Owner = MainWindow.mainWnd;
 
 			// Kept in a field so Window_Closing removes the same delegate that was added.

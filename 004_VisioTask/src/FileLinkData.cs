@@ -1,3 +1,4 @@
+using RentaTix;
 namespace VisioTask
 {
 	using System;

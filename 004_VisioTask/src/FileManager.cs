@@ -6,12 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using VisioTask.DataProviders.TransactionClasses;
-using VisioTask.DataProviders.Enums;
+using DataProviders.Enums;
 using Microsoft.Win32;
 using System.Data.SQLite;
 using System.IO;
-using VisioTask.DataProviders;
 using System.Xml;
 
 namespace VisioTask

@@ -13,7 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using VisioTask.Controls;
-using VisioTask.Utils.Extentions;
+using RentaTix;
 using GridLength = System.Windows.GridLength;
 
 namespace VisioTask
@@ -288,8 +288,31 @@ namespace VisioTask
 				ExceptionHandler.HandleException(ex, "OnMouseLeave", true);
 			}
 		}
+		/// <summary>
+		/// Starts dragging the card, as "areaFormat", once the pressed pointer has moved past the
+		/// system drag thresholds. Only the recycle bin takes it. The unsorted box is never
+		/// dragged, as it can't be deleted.
+		/// </summary>
 		public void OnMouseMove(object sender, MouseEventArgs e)
 		{
+			try
+			{
+				if (e.LeftButton != MouseButtonState.Pressed || startPoint.X < 0.0 || areaCtrl.areaInfo.priority == PriorityConst.NotSorted)
+				{
+					return;
+				}
+				Vector diff = startPoint - e.GetPosition(null);
+				if (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance)
+				{
+					startPoint = new Point(-1.0, -1.0);
+					DataObject dataObject = new DataObject("areaFormat", areaCtrl);
+					DragDrop.DoDragDrop(areaContainer, dataObject, DragDropEffects.Move);
+				}
+			}
+			catch (Exception ex)
+			{
+				ExceptionHandler.HandleException(ex, "OnMouseMove", true);
+			}
 		}
 
 		/// <summary>

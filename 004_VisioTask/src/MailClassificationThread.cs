@@ -42,16 +42,15 @@ namespace VisioTask
 
 
         /// <summary>
-        /// Each pass takes the first item, so the loop ends only when items are removed from
-        /// notSortedMailList. The end notification is published once the list is empty.
+        /// Each mail waiting at the start is queued once; MailDataClassified takes it out of
+        /// notSortedMailList later, on the UI thread. The end notification follows the queuing.
         /// </summary>
         public void ClassifyNotSortedMail()
         {
             try
             {
-                while (mailManager.notSortedMailList.Count > 0)
+                foreach (MailData mailData in new List<MailData>(mailManager.notSortedMailList))
                 {
-                    MailData mailData = mailManager.notSortedMailList[0];
                     ClassifyMailData(mailManager, mailData);
                 }
 
@@ -99,7 +98,7 @@ namespace VisioTask
             {
                 int i = 0;
                 // Every comparison below is against this unified form. Group subjects and parsed
-                // subjects are lowercased before they are compared.
+                // subjects are unified the same way before they are compared.
                 String unifiedSubject = MailSubjectParser.UnifyString(mailData.subject);
 
 
@@ -112,7 +111,7 @@ namespace VisioTask
                     {
                         MailGroupData group = mailGroupList[i];
 
-                        if (group.subject.ToLower() == unifiedSubject)
+                        if (MailSubjectParser.UnifyString(group.subject) == unifiedSubject)
                         {
                             mailData.groupGuid = group.mailGroupGuid;
                             neededToSave.Add(mailData); 
@@ -149,7 +148,7 @@ namespace VisioTask
 
                         String sourceSubject = MailSubjectParser.Parse(checkedMailData.subject);
 
-                        if (sourceSubject.ToLower() == unifiedSubject)
+                        if (MailSubjectParser.UnifyString(sourceSubject) == unifiedSubject)
                         {
                             //create new group and save because this mail
                             MailGroupData group = new MailGroupData()

@@ -4,6 +4,7 @@ using DataProviders.Interfaces;
 using System.ComponentModel;
 using DataProviders.Enums;
 using DataProviders.Models;
+using RentaTix;
 
 namespace VisioTask
 {

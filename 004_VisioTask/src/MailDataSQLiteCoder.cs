@@ -1,4 +1,5 @@
 using System.Linq;
+using DataProviders.Enums;
 
 namespace VisioTask
 {

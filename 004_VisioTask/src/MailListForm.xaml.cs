@@ -3278,6 +3278,25 @@ namespace VisioTask
             }
         }
 
+        private void OpenMail(TreeViewMailNode node)
+        {
+            try
+            {
+                if (this.isOpenBlocked)
+                {
+                    return;
+                }
+                this.isOpenBlocked = true;
+                this.TurnSandGlassOnSafe(true);
+                ThreadPool.QueueUserWorkItem(this.OpenMailTimerProc, node);
+            }
+            catch (Exception exc)
+            {
+                this.isOpenBlocked = false;
+                ExceptionHandler.HandleException(exc, "OpenMail", true);
+            }
+        }
+
         private void OpenMailTimerProc(object stateObject)
         {
             try

@@ -117,6 +117,7 @@ namespace VisioTask
                     SpBox.SetStatus("I could not receive emails from the Outlook. Will try again in (" + (outlookSendReceiveTimeout / 1000).ToString() + " s) at " + (DateTime.Now + new TimeSpan(0, 0, 0, 0, outlookSendReceiveTimeout)).ToString());
 
                     isReceiving = false;
+                    CloseReceivePass();
 
                     if (mailManager.isInitialMailLoading)
                     {
@@ -264,10 +265,7 @@ namespace VisioTask
 				            MailData headerMailData = mailManager.FindMailDataById(headerMailId);
 				            if (headerMailData != null)
 				            {
-                                if (headerMailData.EntryId != mailItem.EntryID)
-				                {
-				                    mailData = headerMailData;
-				                }
+				                mailData = headerMailData;
 				                mailData.mailDataAlreadyAdded = true;
 				                loadShortItemOnly = true;
 				            }
@@ -557,10 +555,7 @@ namespace VisioTask
                                 MailData headerMailData = mailManager.FindMailDataById(headerMailId);
                                 if (headerMailData != null)
                                 {
-                                    if (headerMailData.EntryId != meetingItem.EntryID)
-                                    {
-                                        mailData = headerMailData;
-                                    }                                    
+                                    mailData = headerMailData;
                                     mailData.mailDataAlreadyAdded = true;
                                 }
                             }
@@ -700,10 +695,7 @@ namespace VisioTask
                                 MailData headerMailData = mailManager.FindMailDataById(headerMailId);
                                 if (headerMailData != null)
                                 {                                    
-                                    if (headerMailData.EntryId != reportItem.EntryID)
-                                    {
-                                        mailData = headerMailData;
-                                    }
+                                    mailData = headerMailData;
                                     mailData.mailDataAlreadyAdded = true;
                                 }
                             }
@@ -1690,12 +1682,12 @@ namespace VisioTask
 						
 					GetMailItemFromOutlook(safemi, mailItem, loadMailList, out errorOccured);
 
-					// When the load produced nothing, md stays the new record created above, with
-					// only mailItemType set.
-					if (loadMailList.Count > 0)
+					// When the load produced nothing (the mail is already loaded), nothing is recorded.
+					if (loadMailList.Count == 0)
 					{
-						md = loadMailList[0];
+						return null;
 					}
+					md = loadMailList[0];
 
 					if (md != null)
 					{						

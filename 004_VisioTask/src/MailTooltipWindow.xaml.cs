@@ -1,5 +1,4 @@
 using DataProviders.Interfaces;
-using DataProviders.Managers;
 using DataViewModels;
 using Helpers;
 using Redemption;
@@ -13,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using DataProviders;
-using DataProviders.Data;
 using Debug = System.Diagnostics.Debug;
 
 namespace VisioTask
@@ -84,7 +82,7 @@ namespace VisioTask
             }
             catch (Exception ex)
             {
-                ExceptionHandler.HandleException(ex);
+                ExceptionHandler.HandleException(ex, "GlobalMouseWheel");
             }
         }
 

@@ -11,12 +11,7 @@ using DataProviders;
 using DataProviders.Interfaces;
 
 using DataProviders.Enums;
-using DataProviders.FileUtility;
-using DataProviders.Utils;
-using DataViewModels.Navigation;
-using DataViewModels.Tasks;
 using Mimetia.VisioTask.OutlookInterop;
-using VisioTask.Attachments;
 using System.Windows.Media;
 
 namespace VisioTask

@@ -1,10 +1,8 @@
 using System;
 using DataViewModels;
-using DataProviders.ManagerItems;
 using System.Data.SQLite;
 using DataProviders.Enums;
 using DataProviders.Interfaces;
-using DataViewModels.Models;
 using System.IO;
 
 namespace VisioTask

@@ -3,7 +3,7 @@ using System.Linq;
 
 using System.Data;
 using System.Data.SQLite;
-using VisioTask.RecycleBinTableAdapters;
+using DataProviders.Enums;
 using VisioTask;
 
 namespace VisioTask
@@ -36,7 +36,7 @@ namespace VisioTask
             {
                 // The error is handled here, not rethrown, so rd may keep only the fields set
                 // before the failure.
-                Helpers.ExceptionHandler.HandleException(e, "RecycleDataSQLiteCoder.LoadFromDataRow", true);
+                ExceptionHandler.HandleException(e, "RecycleDataSQLiteCoder.LoadFromDataRow", true);
             }
         }
 
@@ -87,7 +87,7 @@ namespace VisioTask
             }
             catch (Exception e)
             {
-                Helpers.ExceptionHandler.HandleException(e, "RecycleDataSQLiteCoder.Insert", true);
+                ExceptionHandler.HandleException(e, "RecycleDataSQLiteCoder.Insert", true);
             }
         }
 
@@ -114,7 +114,7 @@ namespace VisioTask
             }
             catch (Exception e)
             {
-                Helpers.ExceptionHandler.HandleException(e, "RecycleDataSQLiteCoder.Delete", true);
+                ExceptionHandler.HandleException(e, "RecycleDataSQLiteCoder.Delete", true);
             }
         }
 
@@ -130,7 +130,7 @@ namespace VisioTask
             }
             catch (Exception e)
             {
-                Helpers.ExceptionHandler.HandleException(e, "DeletepCallback", true);
+                ExceptionHandler.HandleException(e, "DeletepCallback", true);
             }
 
         }

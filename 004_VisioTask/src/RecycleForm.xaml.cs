@@ -11,10 +11,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Microsoft.Windows.Controls;
-using DataGrid = Microsoft.Windows.Controls.DataGrid;
-using DataGridCell = Microsoft.Windows.Controls.DataGridCell;
-using DataGridCellInfo = Microsoft.Windows.Controls.DataGridCellInfo;
+using DataProviders.Enums;
 
 namespace VisioTask
 {
@@ -230,6 +227,27 @@ namespace VisioTask
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
 			this.Close();
+		}
+
+		// -----------------------------------------------------------------------------
+		// buttonDrain_Click() - Empties the recycle bin for good after the user confirms it
+		// -----------------------------------------------------------------------------
+		private void buttonDrain_Click(object sender, RoutedEventArgs e)
+		{
+			try
+			{
+				if (MessageBox.Show("Delete everything in the recycle bin for good? Deleted emails stay in Outlook, files go to the Windows recycle bin.",
+					"VisioTask", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+				{
+					return;
+				}
+				recycleManager.Drain();
+				OnRecycleRestoreComplete(new List<object>());
+			}
+			catch (Exception ex)
+			{
+				ExceptionHandler.HandleException(ex, "buttonDrain_Click", true);
+			}
 		}
 
 		// -----------------------------------------------------------------------------

@@ -10,8 +10,8 @@ using System.IO;
 using System.Drawing;
 using System.Windows.Data;
 using System.Windows.Media;
-using VtDataModels;
-using VtManagers.DataConversion;
+using DataProviders.Enums;
+using RentaTix;
 using VtExtensions;
 using VtWpfLibrary;
 using DataProviders;
@@ -562,9 +562,67 @@ namespace VisioTask
 			
 		}
 
+		/// <summary>
+		/// Empties the recycle bin for good, in one transaction. Tasks, subtasks and mails leave the
+		/// database (the mails stay in Outlook's Deleted Items) and file links are deleted. A file
+		/// that no task links any more loses its record too, and goes to the Windows recycle bin
+		/// if it is in a VisioTask folder; files elsewhere stay where they are.
+		/// </summary>
 		public void Drain()
 		{
-			
+			try
+			{
+				TransactionSaveItem tsi = new TransactionSaveItem();
+				for (int i = 0; i < recycleList.Count; i++)
+				{
+					RecycleData rd = recycleList[i];
+					if (rd.objectType == ObjectType.fileLink)
+					{
+						FileLinkData fld = rd.objectPointer as FileLinkData;
+						if (fld == null)
+						{
+							fld = new FileLinkData();
+							fld.Load(rd.objectId);
+							FileManager.instance.ConnectLink(fld);
+						}
+						fld.Delete(tsi);
+						FileManager.instance.fileLinkList.Remove(fld);
+						if (fld.fileInfo != null && FileManager.instance.GetAnotherLinkToFile(fld) == null)
+						{
+							if (FileManager.FileInVisioTaskFolders(fld) && File.Exists(fld.fileInfo.fileName))
+							{
+								Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(fld.fileInfo.fileName,
+									Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+							}
+							fld.fileInfo.Delete(tsi);
+							FileManager.instance.fileInfoList.Remove(fld.fileInfo);
+						}
+					}
+					else
+					{
+						if (rd.objectType == ObjectType.mail)
+						{
+							MailData md = rd.objectPointer as MailData ?? MailManager.mailManager.recycledMailList.GetItemById(rd.objectId);
+							if (md != null)
+							{
+								MailManager.mailManager.recycledMailList.Remove(md);
+							}
+						}
+						tsi.itemsToSave.Add(new CallbackSaveItem(RecycleDrainSQLiteCoder.DeleteObjectCallback, rd));
+					}
+					tsi.itemsToSave.Add(new CallbackSaveItem(RecycleDataSQLiteCoder.DeleteCallback, rd));
+				}
+				DBQueryQueue.instance.EnqueueSaveTask(tsi);
+
+				this.recycleList.BeginUpdate();
+				this.recycleList.Clear();
+				this.recycleList.EndUpdate();
+				this.recycleList.RaiseReset();
+			}
+			catch (Exception ex)
+			{
+				ExceptionHandler.HandleException(ex, "Drain", true);
+			}
 		}
 
 		/// <summary>

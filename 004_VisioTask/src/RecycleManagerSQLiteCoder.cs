@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using System.Data;
 using System.Data.SQLite;
-using VtDataModels;
-using VtManagers.DataConversion;
 using VtExtensions;
 using VtWpfLibrary;
 

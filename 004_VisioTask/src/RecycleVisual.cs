@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Media.Animation;
 using System.Data.SQLite;
-using VtDataModels;
-using VtManagers.DataConversion;
 using VtExtensions;
 using VtWpfLibrary;
 

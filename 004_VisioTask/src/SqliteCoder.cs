@@ -63,8 +63,8 @@ namespace VisioTask
             {
                 if (sqliteConnection == null)
                 {
-                    // The database file pdm.s3db lives beside the executable.
-                    sqliteConnection = new SQLiteConnection("Data Source=" + basePath + "\\pdm.s3db");
+                    // The database file is the one DbConnectionBuilder decides (pdm.s3db beside the executable).
+                    sqliteConnection = new DataProvaiders.DbConnectionBuilder().CreateConnection();
                     sqliteConnection.Open();
                     return sqliteConnection;
                 }

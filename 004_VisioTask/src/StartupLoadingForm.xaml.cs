@@ -1,4 +1,5 @@
 using System.Windows;
+using DataViewModels.Dictionarys;
 
 namespace VisioTask
 {
@@ -6,6 +7,9 @@ namespace VisioTask
 	{
 		public StartupLoadingForm()
 		{
+			InitializeComponent();
+			textMessage1.Text = VtMessages.msgGenInitLoading1;
+			textMessage2.Text = VtMessages.msgGenInitLoading2;
 		    // Owner is set only when the main window exists, so this form can be created before
 		    // it.
 		    if (MainWindow.mainWnd != null) Owner = MainWindow.mainWnd;

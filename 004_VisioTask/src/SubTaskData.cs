@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using DataProviders.Models.Task;
 using System.Threading;
+using RentaTix;
 
 namespace VisioTask
 {

@@ -13,7 +13,7 @@ namespace VisioTask
     public delegate int SortDelegate(SubTaskData arg1, SubTaskData arg2);
     private SortLogic.SortDelegate _compare;
 
-    public SortLogic(ListSortDirection direction, Microsoft.Windows.Controls.DataGridColumn column)
+    public SortLogic(ListSortDirection direction, System.Windows.Controls.DataGridColumn column)
     {
       try
       {

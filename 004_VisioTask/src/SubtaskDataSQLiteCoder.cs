@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.SQLite;
 using System.Data;
+using DataProviders.Enums;
 
 namespace VisioTask
 {

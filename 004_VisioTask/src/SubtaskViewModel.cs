@@ -1,6 +1,5 @@
 using DataProviders;
 using DataProviders.Enums;
-using DataViewModels.DataSourceObjects;
 using DataViewModels.Interfaces;
 using DataViewModels.ViewModels;
 using NLog;

@@ -1,5 +1,6 @@
 using System.Data.SQLite;
 using Helpers;
+using RentaTix;
 
 namespace VisioTask
 {

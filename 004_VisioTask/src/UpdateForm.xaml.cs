@@ -5,8 +5,6 @@ using System.Xml.XPath;
 using System.Xml.Serialization;
 using System.Security;
 using System.Windows.Input;
-using VisioTaskWPF;
-using System.Data.OleDb;
 
 namespace VisioTask
 {

@@ -1,5 +1,4 @@
 using System.Security;
-using VisioTaskWPF;
 using System.Security.Policy;
 using Microsoft.Win32;
 

@@ -4,8 +4,6 @@ namespace VisioTask
     using System.ComponentModel;
     using System.Windows;
     using System.Windows.Input;
-    using VtManagers;
-    using VisioTaskDataModels;
     using System.Windows.Controls;
     using VtExtensions;
 
@@ -27,6 +25,10 @@ namespace VisioTask
         /// Уже открытая бусиформа
         /// </summary>
         public static WaitMessageForm busyForm;
+        /// <summary>
+        /// Таймер, дописывающий точки к сообщению
+        /// </summary>
+        private System.Threading.Timer progressTimer;
         #endregion
 
         #region Конструкторы
@@ -107,6 +109,7 @@ namespace VisioTask
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            progressTimer = new System.Threading.Timer(OnProgressTimerProc, null, 500, 500);
         }
 
         /// <summary>
@@ -119,6 +122,11 @@ namespace VisioTask
                 // Clearing the static reference stops callers from reaching a form that is
                 // closing.
                 busyForm = null;
+                if (progressTimer != null)
+                {
+                    progressTimer.Dispose();
+                    progressTimer = null;
+                }
             }
             catch (Exception exc)
             {

@@ -494,6 +494,7 @@ namespace VisioTask
                     {
                         // Starting a folder path through the shell opens it in the file browser.
                         ProcessStartInfo startInfo = new ProcessStartInfo(taskPath);
+                        startInfo.UseShellExecute = true;
                         Process process = new Process();
                         process.StartInfo = startInfo;
                         process.Start();

@@ -13,7 +13,6 @@ using DataViewModels;
 using DataViewModels.EventArguments;
 using DataViewModels.VirtualizList;
 using Helpers;
-using VtManagers;
 using VtWpfLibrary.DragListView;
 using System.Threading;
 using NLog;
@@ -1180,6 +1179,32 @@ namespace VisioTask.Controls
                     return;
                 }
                 OpenMailInoutlook(mailWrap.Data);
+            }
+            catch (Exception ex)
+            {
+                Log.WriteError(ex.ToString(), true);
+            }
+        }
+
+        /// <summary>
+        /// Opens the mail in an Outlook window. An unread mail that opens is then marked read, as
+        /// Outlook marks it.
+        /// </summary>
+        public void OpenMailInoutlook(MailViewModel mailViewModel)
+        {
+            try
+            {
+                if (mailViewModel == null)
+                {
+                    return;
+                }
+                MailViewer.OpenMail(mailViewModel.Guid, result =>
+                {
+                    if (result && mailViewModel.ReadStatus == ReadStatus.Unread)
+                    {
+                        ChangeMailsReadStatus(new List<MailModel> { mailViewModel.MailModel }, ReadStatus.Read);
+                    }
+                }, true);
             }
             catch (Exception ex)
             {

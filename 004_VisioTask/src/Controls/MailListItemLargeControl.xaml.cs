@@ -5,10 +5,16 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.ComponentModel;
 using DataViewModels;
-using VisioTask.MainScreen;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Helpers;
+using DataProviders;
+using DataProviders.Enums;
+using DataProviders.Interfaces;
+using DataProviders.Models;
+using System.Windows.Data;
+using System.Windows.Media;
+using VisioTask.VisioTaskWindow;
 
 namespace VisioTask.Controls
 {
@@ -83,6 +89,62 @@ namespace VisioTask.Controls
             catch(Exception ex)
             {
                 Log.WriteError(ex.ToString(),true);
+            }
+        }
+
+        /// <summary>
+        /// Sets the due time of the mail's follow up; an untracked mail starts being tracked until
+        /// then.
+        /// </summary>
+        private void SetTrackingEndDateMenuItem_OnClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (MailSource == null)
+                {
+                    return;
+                }
+                SelectTrackingEndDateWindow endDateWindow = new SelectTrackingEndDateWindow();
+                DependencyObject parent = this;
+                while (parent != null && !(parent is MailGroupsManagerControl))
+                {
+                    parent = VisualTreeHelper.GetParent(parent);
+                }
+                if (parent != null)
+                {
+                    ((MailGroupsManagerControl)parent).ShowWindow(endDateWindow);
+                }
+                else
+                {
+                    endDateWindow.Owner = Window.GetWindow(this);
+                }
+                if (endDateWindow.ShowDialog() != true || !endDateWindow.SelectedDateTime.HasValue)
+                {
+                    return;
+                }
+
+                MailModel mail = MailSource.MailModel;
+                ITrackingTaskDataProvider trackingProvider = new TrackingTasksDataProvider();
+                if (mail.TrackingStatus == MailTrackingStatus.NoTracking)
+                {
+                    trackingProvider.BeginMailTracking(mail, DateTime.Now, endDateWindow.SelectedDateTime.Value);
+                }
+                else
+                {
+                    trackingProvider.UpdateEndTrackingTime(mail.Key, endDateWindow.SelectedDateTime.Value);
+                }
+                int endedTasksCount;
+                int notEndedAndNotOverdueTasksCount;
+                int notEndedAndOverdueTasksCount;
+                trackingProvider.LoadMailTasksCount(mail.Key, out endedTasksCount, out notEndedAndNotOverdueTasksCount, out notEndedAndOverdueTasksCount);
+                mail.EndedTasksCount = endedTasksCount;
+                mail.NotEndedAndNotOverdueTasksCount = notEndedAndNotOverdueTasksCount;
+                mail.NotEndedAndOverdueTasksCount = notEndedAndOverdueTasksCount;
+                BindingOperations.GetBindingExpression(TrackingImage, Image.SourceProperty)?.UpdateTarget();
+            }
+            catch (Exception ex)
+            {
+                Log.WriteError(ex.ToString(), true);
             }
         }
     }

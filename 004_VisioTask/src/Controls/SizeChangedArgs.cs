@@ -1,5 +1,4 @@
 using System;
-using VisioTask.MainScreen;
 
 namespace VisioTask.Controls
 {
