@@ -33,6 +33,7 @@ namespace VisioTask
 				// The worker starts at once and sleeps on locker until an item is queued.
 				Instance = this;
 				worker = new Thread(Consume);
+				worker.IsBackground = true;
 				worker.Start();
 			}
 			catch (Exception ex)
@@ -173,7 +174,7 @@ namespace VisioTask
 			}
 			catch (Exception ex)
 			{
-				ExceptionHandler.HandleException(ex, "EnqueueSearchTask", true);
+				ExceptionHandler.HandleException(ex, "EnqueueLoadTask", true);
 			}
 		}
 
@@ -327,6 +328,10 @@ namespace VisioTask
                 {
                     AccountableItemSQLiteCoder.Save((AccountableItem)saveItem);
 				}
+                else if (saveItem is StrategicObjectiveItem)
+                {
+                    StrategicObjectiveItemSQLiteCoder.Save((StrategicObjectiveItem)saveItem);
+                }
 
                
                 else if (saveItem is AreaFormSettings)
@@ -431,6 +436,10 @@ namespace VisioTask
 					{
 						AccountableListSQLiteCoder.LoadAllData((AccountableList)loadQueryItem.loadObject);
 					}
+					else if (loadQueryItem.loadObject is UserSettings)
+					{
+						UserSettingsSQLiteCoder.Load((UserSettings)loadQueryItem.loadObject);
+					}
 					else if (loadQueryItem.loadObject is StrategicObjectiveList)
 					{
 						StrategicObjectiveListSQLiteCoder.LoadAllData((StrategicObjectiveList)loadQueryItem.loadObject);
@@ -455,6 +464,10 @@ namespace VisioTask
 			catch (Exception ex)
 			{
 				ExceptionHandler.HandleException(ex, "SaveQueueService.SaveItem", true);
+				// A failed item still releases the thread that waits for it.
+				(saveItem as DBLoadQueryItem)?.endLoadEvent?.Set();
+				(saveItem as TransactionSaveItem)?.endSaveEvent?.Set();
+				(saveItem as SearchObject)?.endEvent?.Set();
 			}
 		}
 

@@ -169,12 +169,14 @@ namespace VisioTask
                 string fileInfoDataBaseId = tempObj.ToString();
 
                 // Name and path live only in FileInfoFTS, so each insert writes both tables.
-                sqlString = "INSERT INTO FileInfoFTS ([fileInfoId], [fileName], [filePath]) VALUES (@fileInfoId, @fileName, @filePath )";
+                sqlString = "INSERT INTO FileInfoFTS ([rowid], [fileInfoId], [fileName], [filePath]) VALUES (@rowid, @fileInfoId, @fileName, @filePath )";
 
                 Helpers.Log.Write("FileInfoDataSQLitecoder.Insert : " + sqlString);
                 commandObj = new SQLiteCommand(sqliteConnection);
                 commandObj.CommandText = sqlString;
                 commandObj.Parameters.AddWithValue("@fileInfoId", fileInfoDataBaseId);
+                // The FileInfoFTS row takes the rowid of its FileInfoData row, which searches join on.
+                commandObj.Parameters.AddWithValue("@rowid", long.Parse(fileInfoDataBaseId));
                 // Escaped before storing; LoadFromDataRow reverses it.
                 commandObj.Parameters.AddWithValue("@fileName", SQLiteCoder.Escape(fid.fileName) ?? "");
                 commandObj.Parameters.AddWithValue("@filePath", SQLiteCoder.Escape(fid.filePath) ?? "");
@@ -406,7 +408,7 @@ namespace VisioTask
             }
             catch (Exception ex)
             {
-                ExceptionHandler.HandleException(ex, "MailDataSQLiteCoder.Search", true);
+                ExceptionHandler.HandleException(ex, "FileInfoDataSQLiteCoder.Search", true);
             }
         }
     }

@@ -76,7 +76,7 @@ namespace VisioTask
             }
             catch (Exception ex)
             {
-                ExceptionHandler.HandleException(ex, "FindFileInfoByNameAndEntry", true);
+                ExceptionHandler.HandleException(ex, "FindFileLinkByNameInFolder", true);
             }
             return null;
         }

@@ -432,7 +432,7 @@ namespace VisioTask
                     if (fidNew != fidOld)
                     {
                         AssignFileLinksToNewFileInfo(fidNew, newFid, tsi);
-                        fidNew.Delete();
+                        fidNew.Delete(tsi);
                         instance.fileInfoList.Remove(fidNew);
                         fileInfoList.Remove(fidNew);
                     }
@@ -1398,7 +1398,7 @@ namespace VisioTask
                         {
                             if (replaceToAll)
                             {
-                                DicFileNameToStatus.Add(attachment.FileName, 0);
+                                DicFileNameToStatus[attachment.FileName] = 0;
                             }
                             else
                             {
@@ -1408,11 +1408,11 @@ namespace VisioTask
                                 questionForm.ShowDialog();
                                 if (questionForm.answer == 0)
                                 {
-                                    DicFileNameToStatus.Add(attachment.FileName, questionForm.answer);
+                                    DicFileNameToStatus[attachment.FileName] = questionForm.answer;
                                 }
                                 else if (questionForm.answer == 1)
                                 {
-                                    DicFileNameToStatus.Add(attachment.FileName, questionForm.answer);
+                                    DicFileNameToStatus[attachment.FileName] = questionForm.answer;
                                 }
                                 else if (questionForm.answer == 2)
                                 {
@@ -1425,7 +1425,7 @@ namespace VisioTask
                                     // Answer 3 means replace this file and all later clashes
                                     // without asking.
                                     replaceToAll = true;
-                                    DicFileNameToStatus.Add(attachment.FileName, 0);
+                                    DicFileNameToStatus[attachment.FileName] = 0;
                                 }
                             }
                         }

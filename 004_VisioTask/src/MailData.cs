@@ -168,7 +168,7 @@ namespace VisioTask
                 String resultText = "";
                 // Carriage returns are dropped first so that "\r\n" line endings split the same
                 // way as "\n".
-                String[] sourceText = this.Body.Replace("\r", "").Split('\n');
+                String[] sourceText = (this.Body ?? "").Replace("\r", "").Split('\n');
                 bool lastLineWasEmpty = false;
                 for (int lineCounter = 0; lineCounter < sourceText.Length; lineCounter++)
                 {
@@ -398,7 +398,7 @@ namespace VisioTask
                             + newLine + subject
                             + newLine + senderAddress
                             + newLine + receivedByName;
-
+                return messageKey;
             }
             catch (Exception ex)
             {

@@ -25,6 +25,7 @@ namespace VisioTask
                 md.areaGuid = dr["areaGuid"].ToString();
                 md.EntryId = dr["entryId"].ToString();
                 md.groupGuid = dr["groupGuid"].ToString();
+                md.body = null; // not loaded: a later save keeps the stored body
                 md.subject = SQLiteCoder.UnEscape(dr["subject"].ToString());
                 md.senderName = SQLiteCoder.UnEscape(dr["senderName"].ToString());
                 md.receivedByName = SQLiteCoder.UnEscape(dr["receivedByName"].ToString());
@@ -196,11 +197,11 @@ namespace VisioTask
                 // With a null body the body column is left out of the insert.
                 if (md.body != null)
                 {
-                    tmp = "INSERT INTO MailFTS ([mailId], [subject], [body], [senderName], [receivedByName], [cc], [bcc], [senderAddress], [recipients], [attachments]) VALUES (@mailId, @subject, @body, @senderName, @receivedByName, @cc, @bcc, @senderAddress, @recipients, @attachments )";
+                    tmp = "INSERT INTO MailFTS ([rowid], [mailId], [subject], [body], [senderName], [receivedByName], [cc], [bcc], [senderAddress], [recipients], [attachments]) VALUES (@rowid, @mailId, @subject, @body, @senderName, @receivedByName, @cc, @bcc, @senderAddress, @recipients, @attachments )";
                 }
                 else
                 {
-                    tmp = "INSERT INTO MailFTS ([mailId], [subject], [senderName], [receivedByName], [cc], [bcc], [senderAddress], [recipients], [attachments]) VALUES (@mailId, @subject, @senderName, @receivedByName, @cc, @bcc, @senderAddress, @recipients, @attachments )";
+                    tmp = "INSERT INTO MailFTS ([rowid], [mailId], [subject], [senderName], [receivedByName], [cc], [bcc], [senderAddress], [recipients], [attachments]) VALUES (@rowid, @mailId, @subject, @senderName, @receivedByName, @cc, @bcc, @senderAddress, @recipients, @attachments )";
                 }
 
                 Helpers.Log.Write("MailDataSQLitecoder.Insert : " + tmp);
@@ -208,6 +209,8 @@ namespace VisioTask
                 cmd = new System.Data.SQLite.SQLiteCommand(conn);
                 cmd.CommandText = tmp;
                 AddText(cmd, "@mailId", rowId);
+                // The MailFTS row takes the rowid of its MailData row, which the loads join on.
+                cmd.Parameters.AddWithValue("@rowid", mailId);
                 AddText(cmd, "@subject", SQLiteCoder.Escape(md.subject));
                 if (md.body != null)
                     AddText(cmd, "@body", SQLiteCoder.Escape(md.body));

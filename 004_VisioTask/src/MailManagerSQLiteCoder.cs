@@ -13,6 +13,7 @@ namespace VisioTask
                 // group failure, and the main window is notified even if either load failed.
                 LoadMailGroups(mailManager);
                 LoadMailData2(mailManager);
+                mailManager.OnMailLoaded();
                 // The main window is told only when loading runs in the background.
                 if (mailManager.m_backgroundLoading)
                     MainWindow.mainWnd.AfterMailManagerLoaded();

@@ -4,7 +4,7 @@ using System.Data.SQLite;
 namespace VisioTask
 {
     /// <summary>
-    /// Objectives held in memory. Every change is written to the database straight away.
+    /// Objectives held in memory. Every change is queued for saving on the DB queue.
     /// </summary>
     public class StrategicObjectiveList
     {
@@ -41,14 +41,14 @@ namespace VisioTask
                 StrategicObjectiveItem newSt = new StrategicObjectiveItem();
                 newSt.strategic = strategic;
                 list.Add(newSt);
-                StrategicObjectiveItemSQLiteCoder.Save(newSt);
+                DBQueryQueue.instance.EnqueueSaveTask(newSt);
                 return true;
             }
             StrategicObjectiveItem so = list[ind];
             if (so.deleted == false)
                 return false;
             so.deleted = false;
-            StrategicObjectiveItemSQLiteCoder.Save(so);
+            DBQueryQueue.instance.EnqueueSaveTask(so);
             return true;
         }
 
@@ -84,7 +84,7 @@ namespace VisioTask
                 return false;
             }
             list[ind].deleted = true;
-            StrategicObjectiveItemSQLiteCoder.Save(list[ind]);
+            DBQueryQueue.instance.EnqueueSaveTask(list[ind]);
 
             return true;
         }

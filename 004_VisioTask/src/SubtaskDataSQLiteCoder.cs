@@ -297,7 +297,7 @@ namespace VisioTask
             }
             catch (Exception err)
             {
-                ExceptionHandler.HandleException(err, "SubtaskDataSQLiteCoder.LoadAllData", true);
+                ExceptionHandler.HandleException(err, "SubtaskDataSQLiteCoder.Search", true);
             }
         }
 
@@ -344,7 +344,7 @@ namespace VisioTask
             }
             catch (Exception err)
             {
-                ExceptionHandler.HandleException(err, "AreaInfoSQLiteCoder.Load", true);
+                ExceptionHandler.HandleException(err, "SubtaskDataSQLiteCoder.Load", true);
             }
         }
     }

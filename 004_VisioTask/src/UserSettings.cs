@@ -59,7 +59,7 @@ namespace VisioTask
 
 		public void Load()
 		{
-			UserSettingsSQLiteCoder.Load(this);
+			DBQueryQueue.instance.EnqueLoadObject(this);
 		}
 
 		public void Save()

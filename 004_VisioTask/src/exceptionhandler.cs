@@ -33,6 +33,7 @@ namespace VisioTask
                     // marker is written instead, so a looped chain cannot recurse endlessly.
                     if (e.InnerException != e && !(recursiveList.IndexOf(e.InnerException) >= 0))
                     {
+                        recursiveList.Add(e.InnerException);
                         message = message + "\n ----InnerException----: " + GetExceptionError(e.InnerException, recursiveList);
                     }
                     else
