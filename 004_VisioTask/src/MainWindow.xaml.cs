@@ -163,6 +163,12 @@ namespace VisioTask
             WaitMessageForm waitMsg = null;
             try
             {
+                // The opened forms save their settings through the DB queue, so they close before
+                // the queue ends.
+                foreach (Window form in openedForms.ToArray())
+                {
+                    form.Close();
+                }
                 SaveWindowSettings();
                 waitMsg = new WaitMessageForm(VtMessages.msgShutdown);
                 waitMsg.Show();

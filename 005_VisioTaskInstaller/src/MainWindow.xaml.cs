@@ -44,6 +44,7 @@ namespace VisioTaskInstaller
         private System.Windows.Controls.TabItem previousTabItem;
         private Process initialLoadingProcess;
         private Timer initialLodingValidationTimer;
+        private Timer extractValidationTimer;
         private int failedInitialValidationCount = 0;
         private Thread initialLoadingThread;
         private long initialLoadingFileSize = 0;
@@ -244,6 +245,13 @@ namespace VisioTaskInstaller
 
         private void ExtractProgress(object sender, ExtractProgressEventArgs e)
         {
+            if (e.EventType != ZipProgressEventType.Extracting_AfterExtractEntry)
+                return;
+            int entriesExtracted = e.EntriesExtracted;
+            this.Dispatcher.BeginInvoke(new SimpleDelegate(delegate
+            {
+                progressBarExtract.Value = entriesExtracted;
+            }));
         }
 
 //      Runs on a pool thread and signals the ManualResetEvent passed in waitHandle
@@ -486,7 +494,7 @@ namespace VisioTaskInstaller
                 Log.Write("end creating shortcut");
                 Log.Write("Extraction done, update visual");
                 // Set before the UI update, so the 180-second extraction check sees the finished
-                // state and does not abort the thread.
+                // state and does not interrupt the thread.
                 installationInfo.alreadyExtracted = true;
                 this.Dispatcher.Invoke(new SimpleDelegate(delegate
                 {
@@ -853,7 +861,6 @@ namespace VisioTaskInstaller
                         {
                             installationInfo.initialMailLoadingFailed = true;
                             initialLoadingProcess.Kill();
-                            initialLoadingThread.Abort();
                             // Marked as loaded so the next click on Next goes to the finish tab
                             // instead of starting the import again.
                             installationInfo.initialMailLoaded = true;
@@ -1208,9 +1215,9 @@ namespace VisioTaskInstaller
                     Thread thread = new Thread(new ParameterizedThreadStart(startExtract));
                     thread.Start();
                     tabControl.SelectedItem = tabItem5;
-                    // After 180000 ms = 180 s, validationTimerTimerProc aborts the extraction
+                    // After 180000 ms = 180 s, validationTimerTimerProc interrupts the extraction
                     // thread unless alreadyExtracted is set.
-                    Timer tim = new Timer(validationTimerTimerProc, thread, 180000, Timeout.Infinite);
+                    extractValidationTimer = new Timer(validationTimerTimerProc, thread, 180000, Timeout.Infinite);
                 }
             }
             else
@@ -1257,7 +1264,7 @@ namespace VisioTaskInstaller
                 if (installationInfo.alreadyExtracted)
                     return;
                 Thread thread = (Thread)state;
-                thread.Abort();
+                thread.Interrupt();
                 this.Dispatcher.Invoke(new SimpleDelegate(delegate
                 {
                     textExtractionProgress.Text = "Installation process failed. Please reboot your PC and try again.";
@@ -1284,7 +1291,7 @@ namespace VisioTaskInstaller
                 Thread thread = new Thread(new ParameterizedThreadStart(startExtract));
                 thread.Start();
                 tabControl.SelectedItem = tabItem5;
-                Timer tim = new Timer(validationTimerTimerProc, thread, 180000, Timeout.Infinite);
+                extractValidationTimer = new Timer(validationTimerTimerProc, thread, 180000, Timeout.Infinite);
             }
             catch (Exception ex)
             {

@@ -210,6 +210,33 @@ CREATE INDEX IX_MailData_mailGuid ON MailData (mailGuid);
 CREATE INDEX IX_MailTrackingTask_trackingMailId ON MailTrackingTask (trackingMailId);
 CREATE INDEX IX_MailGroupData_mailGroupGuid ON MailGroupData (mailGroupGuid);
 
+-- Time-table priority of a task per category (AreaInfoSQLiteCoder, 004).
+CREATE TABLE AreaCategoryPriority (
+    areaId INTEGER,
+    categoryId INTEGER,
+    priority INTEGER
+);
+
+-- Layout of the mail list window of a task (MailListFormSettingsSQLiteCoder, 004).
+CREATE TABLE MailListFormSettings (
+    settingsId INTEGER PRIMARY KEY,
+    areaGuid TEXT,
+    [left] INTEGER,
+    [top] INTEGER,
+    width INTEGER,
+    height INTEGER,
+    formMaximized INTEGER,
+    previewExpanded INTEGER,
+    previewWidth INTEGER,
+    mailListWidth INTEGER,
+    showOnlyUnread INTEGER,
+    sortAscending INTEGER,
+    sortField INTEGER,
+    selectedItemGuid TEXT,
+    trackingStatus INTEGER,
+    mailAttachedFilesHeight INTEGER
+);
+
 -- Rows the code reads or updates without creating them.
 INSERT INTO Settings (name, value) VALUES ('BaseVersion', '1');
 INSERT INTO TaskCategories (id, name) VALUES (1, 'Unsorted');

@@ -33,8 +33,7 @@ namespace DataViewModels.VirtualizList
         /// </summary>
         public void Populate(IList<T> newItems)
         {
-            int index;
-            for (index = 0; index < newItems.Count && index < Items.Count; index++)
+            for (int index = 0; index < newItems.Count && index < Items.Count; index++)
             {
                 Items[index].Data = newItems[index];
             }

@@ -1,0 +1,38 @@
+// Stand-in for the licence server that VisioTask's SystemManagement.HttpBaseRegister asks to
+// register a key (the real server is not available). It listens on this machine only, at the
+// address of the Settings row "LicenceServerUrl" (default SystemManagement.defaultLicenceServerUrl)
+// or at the prefix given as the first argument, and refuses every registration: each request
+// gets the answer 103 (the key does not correspond to the definition). It never accepts a key.
+using System;
+using System.Net;
+using System.Text;
+
+namespace LicenceServerStandIn
+{
+    public static class Program
+    {
+        public const string DefaultPrefix = "http://localhost:8731/visiotask/register/";
+        public const string Refusal = "103";
+
+        public static void Main(string[] args)
+        {
+            string prefix = args.Length > 0 ? args[0] : DefaultPrefix;
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(prefix);
+                listener.Start();
+                Console.WriteLine("Licence server stand-in refusing every registration at " + prefix);
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    byte[] answer = Encoding.ASCII.GetBytes(Refusal);
+                    context.Response.StatusCode = 200;
+                    context.Response.ContentType = "text/plain";
+                    context.Response.ContentLength64 = answer.Length;
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }
+        }
+    }
+}
