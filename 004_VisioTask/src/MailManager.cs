@@ -178,7 +178,10 @@ namespace VisioTask
                 ExceptionHandler.HandleException(ex, "AddLoadedMailToAreas", true);
             }
             mailAddedToAreas = true;
-            AllMailListLoadedEvent?.Invoke(this, EventArgs.Empty);
+            if (m_allMailListLoaded)
+            {
+                AllMailListLoadedEvent?.Invoke(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
