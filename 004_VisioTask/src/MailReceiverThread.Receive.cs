@@ -227,16 +227,31 @@ namespace VisioTask
 
         /// <summary>
         /// Mails that grouping left outside any task are classified into tasks on the UI thread.
+        /// MailManager takes the new mails into notSortedMailList there too, so the classification
+        /// is queued at Background priority, behind that work.
         /// </summary>
         void ClassifyNotSortedMail()
         {
             try
             {
-                if (mailManager.notSortedMailList != null &&
-                    mailManager.notSortedMailList.Count > 0)
+                SimpleDelegate classify = delegate
                 {
-                    Publisher.publisher.StartClassifyMail();
-                    new MailClassificationThread(mailManager).ClassifyNotSortedMail();
+                    try
+                    {
+                        if (mailManager.notSortedMailList.Count > 0)
+                        {
+                            Publisher.publisher.StartClassifyMail();
+                            new MailClassificationThread(mailManager).ClassifyNotSortedMail();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionHandler.HandleException(ex, "MailReceiverThread.ClassifyNotSortedMail", true);
+                    }
+                };
+                if (MainWindow.mainWnd != null)
+                {
+                    MainWindow.mainWnd.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, classify);
                 }
             }
             catch (Exception ex)
