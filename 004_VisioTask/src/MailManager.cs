@@ -143,6 +143,8 @@ namespace VisioTask
                 RememberUiThread();
                 m_backgroundLoading = background;
                 mailManagerSettings.Load();
+                // The first use of the cache starts reading the mail list layouts in the background.
+                MailListFormSettingsCache cache = MailListFormSettingsCache.Cache;
                 if (background)
                 {
                     DBQueryQueue.instance.EnqueueLoadTask(new DBLoadQueryItem { loadObject = this });
@@ -283,13 +285,21 @@ namespace VisioTask
         }
 
         /// <summary>
-        /// Takes saved new groups and mails into the manager's lists and their tasks. Received
+        /// Takes saved new groups and mails into the manager's lists and their tasks. New received
         /// (not sent) mails left in the inbox wait in notSortedMailList for classification.
         /// </summary>
         public void AddGroupedData(List<MailGroupData> groups, List<MailData> mails, bool isSentMail)
         {
             List<MailGroupData> groupsCopy = new List<MailGroupData>(groups ?? new List<MailGroupData>());
             List<MailData> mailsCopy = new List<MailData>(mails ?? new List<MailData>());
+            // Classification needs the desk, so nothing waits for it during the first download.
+            if (!isSentMail && !isInitialMailLoading)
+            {
+                lock (notSortedMailList)
+                {
+                    notSortedMailList.AddRange(mailsCopy.Where(t => t.areaGuid == "" && allMailList.GetItemById(t.mailGuid) == null && !notSortedMailList.Contains(t)).ToList());
+                }
+            }
             OnUiThread(delegate
             {
                 List<MailGroupData> newGroups = groupsCopy.Where(t => allGroupList.GetItemById(t.mailGroupGuid) == null).ToList();
@@ -306,13 +316,6 @@ namespace VisioTask
                     }
                 }
                 AddToAreas(groupsCopy, mailsCopy, false);
-                if (!isSentMail)
-                {
-                    lock (notSortedMailList)
-                    {
-                        notSortedMailList.AddRange(newMails.Where(t => t.areaGuid == "" && !notSortedMailList.Contains(t)));
-                    }
-                }
             });
         }
 

@@ -98,10 +98,7 @@ namespace VisioTask
             {
                 ErrCodesConst result = ErrCodesConst.errOK;
                 ManualResetEvent saveEndEvent = null;
-
-                // Restoring or recycling mails pauses the receiver, and grouping must not run
-                // in between.
-                pauseSemaphore.WaitOne();
+                bool paused = false;
                 try
                 {
                     advancedSearchFailed = false;
@@ -164,6 +161,10 @@ namespace VisioTask
                     List<MailGroupData> addedGroupList = new List<MailGroupData>();
                     List<MailData> updatedMailList = new List<MailData>();
 
+                    // Restoring or recycling mails pauses the receiver: grouping waits for it,
+                    // as it moves mails and groups between tasks too.
+                    pauseSemaphore.WaitOne();
+                    paused = true;
                     GroupData(readyList, mailManager.allMailList, mailManager.allGroupList, neededToSave, addedMailList, addedGroupList, updatedMailList);
 
                     AddDataAfterSaveParams addData = new AddDataAfterSaveParams(addedGroupList, addedMailList, updatedMailList, lastReceivedUTC, true);
@@ -179,7 +180,10 @@ namespace VisioTask
                 }
                 finally
                 {
-                    pauseSemaphore.Release();
+                    if (paused)
+                    {
+                        pauseSemaphore.Release();
+                    }
                 }
 
                 // The event is set after AddDataCallback has run, so the lists are up to date here.
@@ -187,7 +191,6 @@ namespace VisioTask
                 {
                     saveEndEvent.WaitOne();
                     mailManager.mailManagerSettings.Save();
-                    ClassifyNotSortedMail();
                 }
 
                 if (result == ErrCodesConst.errOK)
@@ -211,6 +214,11 @@ namespace VisioTask
                 isReceiving = false;
                 CloseReceivePass();
                 RearmReceiveTimer(outlookSendReceiveTimeout);
+
+                if (saveEndEvent != null)
+                {
+                    ClassifyNotSortedMail();
+                }
             }
             catch (Exception ex)
             {

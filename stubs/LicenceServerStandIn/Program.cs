@@ -6,6 +6,7 @@
 using System;
 using System.Net;
 using System.Text;
+using System.Threading;
 
 namespace LicenceServerStandIn
 {
@@ -17,11 +18,29 @@ namespace LicenceServerStandIn
         public static void Main(string[] args)
         {
             string prefix = args.Length > 0 ? args[0] : DefaultPrefix;
-            using (HttpListener listener = new HttpListener())
+            Start(prefix);
+            Console.WriteLine("Licence server stand-in refusing every registration at " + prefix);
+            Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Starts answering at prefix on a background thread; Stop the returned listener to end it.
+        /// </summary>
+        public static HttpListener Start(string prefix)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Thread thread = new Thread(() => Serve(listener));
+            thread.IsBackground = true;
+            thread.Start();
+            return listener;
+        }
+
+        static void Serve(HttpListener listener)
+        {
+            try
             {
-                listener.Prefixes.Add(prefix);
-                listener.Start();
-                Console.WriteLine("Licence server stand-in refusing every registration at " + prefix);
                 while (listener.IsListening)
                 {
                     HttpListenerContext context = listener.GetContext();
@@ -32,6 +51,13 @@ namespace LicenceServerStandIn
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
+            }
+            catch (HttpListenerException)
+            {
+                // The listener was stopped.
+            }
+            catch (ObjectDisposedException)
+            {
             }
         }
     }
