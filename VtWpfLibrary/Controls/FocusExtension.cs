@@ -4,9 +4,9 @@ using System.Windows.Media;
 namespace VtWpfLibrary.Controls
 {
     /// <summary>
-    /// Attached IsFocused: when it turns true the element takes the keyboard focus, so a view
-    /// model's IsFocused moves the focus. An element that takes no focus passes it to the nearest
-    /// parent that does, e.g. the list item that holds it.
+    /// Attached IsFocused: when it turns true on a loaded element, the element takes the keyboard
+    /// focus, so a view model's IsFocused moves the focus. An element that takes no focus passes
+    /// it to the nearest parent that does, e.g. the list item that holds it.
     /// </summary>
     public static class FocusExtension
     {
@@ -30,6 +30,18 @@ namespace VtWpfLibrary.Controls
             {
                 return;
             }
+            // An element that is not loaded yet (a list item made while scrolling) keeps the
+            // focus where it is.
+            FrameworkElement frameworkElement = d as FrameworkElement;
+            if (frameworkElement != null && !frameworkElement.IsLoaded)
+            {
+                return;
+            }
+            Focus(d);
+        }
+
+        private static void Focus(DependencyObject d)
+        {
             UIElement element = d as UIElement;
             while (element != null && !element.Focusable)
             {

@@ -77,6 +77,18 @@ namespace VtWpfLibrary.Controls
         }
 
         /// <summary>
+        /// The group's mail list shows all its mails, so the wheel scrolls the list of groups.
+        /// </summary>
+        private void MailsListBox_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            e.Handled = true;
+            MouseWheelEventArgs wheelArgs = new MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta);
+            wheelArgs.RoutedEvent = UIElement.MouseWheelEvent;
+            wheelArgs.Source = this;
+            RaiseEvent(wheelArgs);
+        }
+
+        /// <summary>
         /// The data of the list item that holds this control, or null.
         /// </summary>
         private object GetListItemData()
