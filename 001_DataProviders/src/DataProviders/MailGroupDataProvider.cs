@@ -125,8 +125,7 @@ namespace DataProviders
             // mail has no MailFTS row is left out.
             string unreadMailsCountfilterClause = readStatus == ReadStatus.None ? "" : string.Format("WHERE m.UnreadMailsCount > 0 and md.unread = 1 {0}", mailReceivedTimeLimit.HasValue ? string.Format(" or m.LastMailDateTime > @receivedTime ") : "");
             string unreadFilterClause = readStatus == ReadStatus.None ? "" : string.Format(" and ( unread = 1 {0} )", mailReceivedTimeLimit.HasValue ? string.Format(" or receivedTime > @receivedTime ") : "");
-            // The SortingOrder member name is written into the SQL as it is, so those names must
-            // be valid sort keywords.
+            // The sort direction is written into the SQL as ASC or DESC.
             string orderByClause = mailGroupOrderBy.MailGroupOrderField == MailGroupOrderByFields.CreateDate
                 ? string.Format(" ORDER BY groupedMails.receivedTime {0} ", (mailGroupOrderBy.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC"))
                 : string.Format(" ORDER BY mg.subject {0} ", (mailGroupOrderBy.SortingOrder == SortingOrder.Desc ? "DESC" : "ASC"));

@@ -562,8 +562,8 @@ namespace DataProviders
         }
 
         /// <summary>
-        /// Only the Address field is supported; any other field throws. The SortingOrder enum name
-        /// is inserted verbatim, so its names must be valid SQL sort keywords.
+        /// The Address and received-time fields are supported; any other field throws. The
+        /// direction is written as ASC or DESC.
         /// </summary>
         private string ConvertMailOrByFlToString(MailOrderByField mailGroupOrderByField)
         {

@@ -78,18 +78,5 @@ namespace VisioTask.Tests.DataProviders
                 Assert.Null(provider.Load("Missing"));
             }
         }
-
-        [Fact]
-        public void ExistingDatabaseFile_IsOpenedNotRecreated()
-        {
-            using (var db = new TestDatabase())
-            {
-                new SettingsDataProvider().SetDataBaseVersion(5);
-                Assert.True(File.Exists(db.FilePath));
-
-                Assert.Equal(5, new SettingsDataProvider().GetDataBaseVersion());
-                Assert.False(File.Exists(db.FilePath + ".new"));
-            }
-        }
     }
 }

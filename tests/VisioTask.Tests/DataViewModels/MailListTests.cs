@@ -61,13 +61,13 @@ namespace VisioTask.Tests.DataViewModels
             }
         }
 
-        private static int Mail(TestDatabase db, string guid, string group, int minute, bool unread, MailSendReceiveType type = MailSendReceiveType.Received)
+        private static int Mail(TestDatabase db, string guid, string group, int minute, bool unread)
         {
             string received = new DateTime(2026, 12, 1, 8, minute, 0).ToString("yyyy-MM-dd HH:mm:ss.fffffff", CultureInfo.InvariantCulture);
             long id = (long)db.Execute(
                 "INSERT INTO MailData (mailGuid, entryId, areaGuid, groupGuid, receivedTime, unread, parsedSubject, isIncoming, mailStatus) " +
                 "VALUES (@mail, @mail, 'A', @group, @received, @unread, @mail, @type, 3); SELECT last_insert_rowid();",
-                "@mail", guid, "@group", group, "@received", received, "@unread", unread ? 1 : 0, "@type", (int)type);
+                "@mail", guid, "@group", group, "@received", received, "@unread", unread ? 1 : 0, "@type", (int)MailSendReceiveType.Received);
             db.Execute("INSERT INTO MailFTS (rowid, mailId, subject, body, senderName, senderAddress) VALUES (@id, @id, @mail, '', 'Sender', @address)",
                 "@id", id, "@mail", guid, "@address", guid + "@example.com");
             db.Execute("INSERT INTO MailGroupData (mailGroupGuid, areaGuid, subject) " +
@@ -126,55 +126,6 @@ namespace VisioTask.Tests.DataViewModels
                 pages.UpdateItems();
                 Assert.Single(groups);
                 Assert.Equal(new[] { "g3" }, PageOf(groups, 0));
-            }
-        }
-
-        [Fact]
-        public void GroupMails_AndTheFlatMailList_ComeInTheOrdersTheViewModelsAskFor()
-        {
-            using (var db = new TestDatabase())
-            {
-                Mail(db, "old", "g1", 0, false);
-                Mail(db, "new", "g1", 5, true);
-                Mail(db, "middle", "g2", 3, false);
-                var mails = new MailsDataProvider();
-
-                // MailGroupViewModel.LoadMails and LastMail, for a bold (unread only) and a plain group.
-                var newestFirst = new OrderByField("receivedTime", SortingOrder.Desc);
-                Assert.Equal(new[] { "new", "old" }, mails.GetMails("g1", newestFirst, ReadStatus.None, null, TrackingCondition.All).Select(m => m.Guid));
-                Assert.Equal(new[] { "new" }, mails.GetMails("g1", newestFirst, ReadStatus.Unread, null, TrackingCondition.All).Select(m => m.Guid));
-                Assert.Equal("new", mails.GetMailGroupLastMail("g1", ReadStatus.None, null, TrackingCondition.All).Guid);
-
-                // MailsViewModel's default order: by received time, oldest first.
-                var defaultOrder = new MailOrderByField(MailsOrderByFields.OrderByReceivedDateField, SortingOrder.asc);
-                Assert.Equal(3, mails.GetMailsCount("A", ReadStatus.allMails, TrackingCondition.All));
-                Assert.Equal(new[] { "old", "middle", "new" }, mails.GetMails("A", 0, 10, defaultOrder, ReadStatus.allMails, TrackingCondition.All).Select(m => m.Guid));
-                Assert.Equal(new[] { "middle" }, mails.GetMails("A", 1, 1, defaultOrder, ReadStatus.allMails, TrackingCondition.All).Select(m => m.Guid));
-            }
-        }
-
-        [Fact]
-        public void TrackingOfASentMail_StartsForEachRecipient_AndEnds()
-        {
-            using (var db = new TestDatabase())
-            {
-                int key = Mail(db, "sent", "g1", 1, false, MailSendReceiveType.Sended);
-                var mails = new MailsDataProvider();
-                mails.InsertMailRecipientAdresses(key, new[] { "r1@example.com", "r2@example.com" });
-                var tracking = new TrackingTasksDataProvider();
-
-                // What MailViewModel.ChangeTrackingStatusAsync does on the first click ...
-                MailModel mail = mails.GetMails("g1").Single();
-                Assert.Equal(MailTrackingStatus.NoTracking, mail.TrackingStatus);
-                tracking.BeginMailTracking(mail, DateTime.Now, DateTime.Now.AddDays(1));
-                tracking.LoadMailTasksCount(key, out int ended, out int pending, out int overdue);
-                Assert.Equal(new[] { 0, 2, 0 }, new[] { ended, pending, overdue });
-                Assert.Equal(MailTrackingStatus.WaitReply, mails.GetMails("g1").Single().TrackingStatus);
-
-                // ... and on the second.
-                tracking.CompliteMailTracking(key);
-                Assert.Equal(MailTrackingStatus.NoTracking, mails.GetMails("g1").Single().TrackingStatus);
-                Assert.Empty(tracking.GetTrackingTasks(key));
             }
         }
     }

@@ -18,7 +18,7 @@ namespace DataProvaiders.Helpers
 
         public override string ToString()
         {
-            // Both parts go into SQL unchanged; the direction uses its enum name.
+            // Both parts go into SQL; the direction is written as ASC or DESC.
             return string.Format("{0} {1}", FieldName, SortingDiretcion == SortingOrder.Desc ? "DESC" : "ASC");
         }
     }
