@@ -84,8 +84,8 @@ namespace VisioTask.Tests.DataViewModels
                     if (e.Items.Any(item => item.Index == index)) loaded.Set();
                 };
                 groups.ItemsLoadedEvent += handler;
-                DataWrapper<MailGroupModel> slot = groups[index];
-                Assert.True(slot.Data != null || loaded.Wait(10000));
+                Assert.NotNull(groups[index]);
+                Assert.True(loaded.Wait(10000));
                 groups.ItemsLoadedEvent -= handler;
                 return groups.Pages[index / PageSize].Items.Select(item => item.Data.Guid).ToList();
             }
