@@ -585,6 +585,29 @@ namespace VisioTask
             }
         }
 
+        private void SearchClick(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                for (int i = 0; i < openedForms.Count; i++)
+                {
+                    if (openedForms[i] is SearchForm)
+                    {
+                        openedForms[i].Activate();
+                        return;
+                    }
+                }
+                SearchForm searchForm = new SearchForm();
+                searchForm.Owner = this;
+                AddOpenedForm(searchForm);
+                searchForm.Show();
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, "SearchClick", true);
+            }
+        }
+
         private void TipsClick(object sender, RoutedEventArgs e)
         {
             try
