@@ -72,12 +72,10 @@ namespace VisioTask
 
                 GlobalParams.appMode = LaunchMode.modeAppRegistration;
 
-                // Первый – полный путь к файлу БД с файлами запуска;
-                // Второй – логин юзера для record файла; 
-                // Третий – отдел юзера.
+                // The installer passes the licence key, the user's e-mail and the user's name.
                 string dbpath = args[2].Trim();
-                // This mode needs three values after the option: database path, login and
-                // department. With fewer, this throws IndexOutOfRangeException.
+                // This mode needs three values after the option: key, e-mail and name. With
+                // fewer, this throws IndexOutOfRangeException.
                 string login = args[3].Trim();
                 string dep = args[4].Trim();
 
@@ -105,13 +103,12 @@ namespace VisioTask
                 //Перемещение ближе к нижней части экрана
                 initialmailloadingform.Top = (System.Windows.SystemParameters.PrimaryScreenHeight - initialmailloadingform.Height) / 2 + 80;
                 initialmailloadingform.Left = (System.Windows.SystemParameters.PrimaryScreenWidth - initialmailloadingform.Width) / 2;
-                // The window is shown only if loading started. Close and Dispose run in both
-                // cases.
+                // The callbacks are attached before loading starts, so a fast first receive still
+                // reaches the form. The window is shown only if loading started. Close and Dispose
+                // run in both cases.
+                initialmailloadingform.InitializeCallbacks(initialmailloading);
                 if (initialmailloading.StartInitialLoading(null))
                 {
-                    // Callbacks must be attached before ShowDialog, which blocks until the form
-                    // closes.
-                    initialmailloadingform.InitializeCallbacks(initialmailloading);
                     initialmailloadingform.ShowDialog();
                 }
                 initialmailloadingform.Close();

@@ -123,6 +123,9 @@ namespace VisioTask
             areaInfo.task = textTask.Text;
             areaInfo.accountable = comboAccountable.Text;
             areaInfo.strategic = comboObjective.Text;
+            // The task stores the rows of these names, so a name typed without Enter is added too.
+            if (areaInfo.accountable != "") settings.accountables.AddString(areaInfo.accountable);
+            if (areaInfo.strategic != "") settings.strategics.AddString(areaInfo.strategic);
 
             // Emptied expectations are dropped; the others keep their guid.
             areaInfo.expectations.Clear();

@@ -10,9 +10,9 @@ namespace VisioTask
     public class RecycleDrainSQLiteCoder
     {
         /// <summary>
-        /// Runs on the DB queue, in Drain's transaction: deletes the rows of one recycled task,
-        /// subtask or mail, text rows first, by the row id looked up from the guid. Other types
-        /// are left alone.
+        /// Runs on the DB queue, in Drain's transaction: deletes the rows of one recycled task (with
+        /// its subtasks), subtask or mail, text rows first, by the row id looked up from the guid.
+        /// Other types are left alone.
         /// </summary>
         public static void DeleteObjectCallback(object param)
         {
@@ -25,6 +25,7 @@ namespace VisioTask
                     sql = new string[] { "SELECT [areaId] FROM AreaInfoData WHERE [areaGuid]=@guid",
                         "DELETE FROM AreaInfoFTS WHERE [areaId]=@id", "DELETE FROM TaskExpectation WHERE [areaId]=@id",
                         "DELETE FROM AreaCategoryPriority WHERE [areaId]=@id", "DELETE FROM AreaFormSettings WHERE [areaGuid]=@guid",
+                        "DELETE FROM SubtaskFTS WHERE [subtaskId] IN (SELECT [subtaskId] FROM SubtaskData WHERE [areaId]=@id)", "DELETE FROM SubtaskData WHERE [areaId]=@id",
                         "DELETE FROM AreaInfoData WHERE [areaId]=@id" };
                 }
                 else if (rd.objectType == ObjectType.subtask)

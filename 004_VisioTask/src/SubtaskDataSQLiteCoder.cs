@@ -137,9 +137,9 @@ namespace VisioTask
                 // Stored as "1" or "0"; Search filters on inRecycle='0'.
                 sqlComm.Parameters.AddWithValue("@inRecycle", (subtask.inRecycle ? 1 : 0).ToString());
                 sqlComm.Parameters.AddWithValue("@subtaskId", subtaskBaseId);
-                // Unlike dateOpen and when, this uses the current culture's default format, and
-                // Load reads it back with DateTime.Parse.
-                sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString());
+                // Written in the fixed format of dateOpen and when, which Load reads back with
+                // DateTime.Parse in any culture.
+                sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
                 sqlComm.Parameters.AddWithValue("@categoryId", subtask.CategoryId);
                 sqlComm.Parameters.AddWithValue("@timeTablePriority", subtask.TimeTablePriority);
                 object resId = sqlComm.ExecuteScalar();
@@ -187,7 +187,7 @@ namespace VisioTask
                 sqlComm.Parameters.AddWithValue("@status", subtask.ProgressStatus);
                 sqlComm.Parameters.AddWithValue("@order", subtask.order);
                 sqlComm.Parameters.AddWithValue("@inRecycle", (subtask.inRecycle ? 1 : 0).ToString());
-                sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString());
+                sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
                 sqlComm.Parameters.AddWithValue("@categoryId", subtask.CategoryId);
                 sqlComm.Parameters.AddWithValue("@timeTablePriority", subtask.TimeTablePriority);
                 object resId = sqlComm.ExecuteScalar();

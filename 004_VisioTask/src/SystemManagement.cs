@@ -24,12 +24,12 @@ namespace VisioTask
 
     /// <summary>
     /// A value of the Settings table read through DBQueryQueue.EnqueLoadObject; value is "" when the
-    /// name is not stored.
+    /// name is not stored, and null when the read never ran.
     /// </summary>
     public class SystemManagementLoadItem
     {
         public string name;
-        public string value = "";
+        public string value;
 
         public SystemManagementLoadItem(string _name)
         {
@@ -50,10 +50,11 @@ namespace VisioTask
         public const string defaultLicenceServerUrl = "http://localhost:8731/visiotask/register/";
 
         static readonly object stateLock = new object();
-        static bool loaded;
+        static string loadedFrom;
         static ErrCodesConst BaseStatus = ErrCodesConst.errFreeVersion;
         static string regName = "";
-        static DateTime installDate = DateTime.Now;
+        // Until it is read, the trial counts as over.
+        static DateTime installDate = DateTime.MinValue;
 
         public static ErrCodesConst baseStatus
         {
@@ -77,7 +78,7 @@ namespace VisioTask
         {
             SystemManagementLoadItem item = new SystemManagementLoadItem(name);
             DBQueryQueue.instance.EnqueLoadObject(item);
-            return item.value ?? "";
+            return item.value;
         }
 
         static void SaveParameter(string name, string value)
@@ -86,28 +87,35 @@ namespace VisioTask
         }
 
         /// <summary>
-        /// Reads the state once. The first start records the installation date.
+        /// Reads the state once from the database in use. The first start, which finds no
+        /// installation date stored, records it; a date that can't be read ends the trial.
         /// </summary>
         static void Load()
         {
             lock (stateLock)
             {
-                if (loaded)
+                if (loadedFrom == DataProvaiders.DbConnectionBuilder.DbFilePath)
                     return;
-                loaded = true;
+                loadedFrom = DataProvaiders.DbConnectionBuilder.DbFilePath;
+                BaseStatus = ErrCodesConst.errFreeVersion;
+                regName = "";
                 try
                 {
                     int status;
                     if (int.TryParse(LoadParameter("baseStatus"), out status) && (ErrCodesConst)status == ErrCodesConst.errRegistered)
                     {
                         BaseStatus = ErrCodesConst.errRegistered;
-                        regName = LoadParameter("regName");
+                        regName = LoadParameter("regName") ?? "";
                     }
                     string date = LoadParameter("installDate");
-                    if (!DateTime.TryParseExact(date, SQLiteCoder.DateFormatString, CultureInfo.InvariantCulture, DateTimeStyles.None, out installDate))
+                    if (date == "")
                     {
                         installDate = DateTime.Now;
                         SaveParameter("installDate", installDate.ToString(SQLiteCoder.DateFormatString, CultureInfo.InvariantCulture));
+                    }
+                    else if (!DateTime.TryParseExact(date, SQLiteCoder.DateFormatString, CultureInfo.InvariantCulture, DateTimeStyles.None, out installDate))
+                    {
+                        installDate = DateTime.MinValue;
                     }
                 }
                 catch (Exception ex)

@@ -186,8 +186,8 @@ namespace VisioTask
             catch (Exception err)
             {
                 ExceptionHandler.HandleException(err, "Load", true);
-                // On error this returns "", as for a name that is not stored.
-                return "";
+                // On error this returns the text "Load", not "", so callers get a non-empty value.
+                return "Load";
             }
         }
 
