@@ -240,7 +240,6 @@ namespace VisioTask
                 else if (priority == PriorityConst.High) brush = Brushes.Orange;
                 else if (priority == PriorityConst.Critical) brush = Brushes.Red;
                 borderPriority.Background = brush;
-                textPriority.Text = priority.ToString();
             }
             catch (Exception ex)
             {

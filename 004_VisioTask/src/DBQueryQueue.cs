@@ -174,7 +174,7 @@ namespace VisioTask
 			}
 			catch (Exception ex)
 			{
-				ExceptionHandler.HandleException(ex, "EnqueueLoadTask", true);
+				ExceptionHandler.HandleException(ex, "EnqueueSearchTask", true);
 			}
 		}
 

@@ -16,7 +16,6 @@ namespace VisioTask
 			m_areaCtrl = areaCtrl;
 			InitializeComponent();
 			textMessage1.Text = VtMessages.msgGenInitLoading3;
-			textMessage2.Text = "I'll open the emails of this Task as soon as they are loaded.";
 			button1.Content = "Close";
 		    if (MainWindow.mainWnd != null) Owner = MainWindow.mainWnd;
 

@@ -96,7 +96,7 @@ namespace VisioTask {
                 OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, new List<T>(addedList), new List<T>()));
             }
             catch(Exception ex) {
-                ExceptionHandler.HandleException(ex, "AddExclusiveRange");
+                ExceptionHandler.HandleException(ex, "AddRange");
             }            
         }
 

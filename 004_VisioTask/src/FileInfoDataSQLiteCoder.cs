@@ -408,7 +408,7 @@ namespace VisioTask
             }
             catch (Exception ex)
             {
-                ExceptionHandler.HandleException(ex, "FileInfoDataSQLiteCoder.Search", true);
+                ExceptionHandler.HandleException(ex, "MailDataSQLiteCoder.Search", true);
             }
         }
     }

@@ -76,7 +76,7 @@ namespace VisioTask
             }
             catch (Exception ex)
             {
-                ExceptionHandler.HandleException(ex, "FindFileLinkByNameInFolder", true);
+                ExceptionHandler.HandleException(ex, "FindFileInfoByNameAndEntry", true);
             }
             return null;
         }

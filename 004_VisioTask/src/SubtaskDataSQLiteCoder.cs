@@ -297,7 +297,7 @@ namespace VisioTask
             }
             catch (Exception err)
             {
-                ExceptionHandler.HandleException(err, "SubtaskDataSQLiteCoder.Search", true);
+                ExceptionHandler.HandleException(err, "SubtaskDataSQLiteCoder.LoadAllData", true);
             }
         }
 
@@ -344,7 +344,7 @@ namespace VisioTask
             }
             catch (Exception err)
             {
-                ExceptionHandler.HandleException(err, "SubtaskDataSQLiteCoder.Load", true);
+                ExceptionHandler.HandleException(err, "AreaInfoSQLiteCoder.Load", true);
             }
         }
     }
