@@ -135,7 +135,9 @@ namespace VisioTask
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-
+            // The installer's modes ended in the constructor and have no main window.
+            if (GlobalParams.appMode != LaunchMode.modeNormal)
+                StartupUri = null;
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
