@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Threading;
 using DataProvaiders;
+using VisioTask;
 using Xunit;
 
 // Every test shares the static DbConnectionBuilder.DbFilePath, so tests run one at a time.
@@ -51,6 +54,14 @@ namespace VisioTask.Tests
 
         public void Dispose()
         {
+            // Saves the test queued run on this file before it goes; the transaction's end also
+            // closes the queue's shared connection.
+            if (DBQueryQueue.instance != null)
+            {
+                ManualResetEvent done = new ManualResetEvent(false);
+                DBQueryQueue.instance.TransactionSave(new List<object>(), done, null, null);
+                done.WaitOne(20000);
+            }
             DbConnectionBuilder.DbFilePath = _previousPath;
             SQLiteConnection.ClearAllPools();
             try
