@@ -51,6 +51,7 @@ namespace VisioTask
                     MessageBoxImage.Hand);
                 _logger.Debug("Закрываем приложение.");
                 // Если нашлись повторы:
+                isDuplicate = true;
                 this.Shutdown();
                 return;
             }
@@ -135,10 +136,13 @@ namespace VisioTask
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            // The installer's modes ended in the constructor and have no main window.
-            if (GlobalParams.appMode != LaunchMode.modeNormal)
+            // A second copy and the installer's modes ended in the constructor and have no main
+            // window.
+            if (isDuplicate || GlobalParams.appMode != LaunchMode.modeNormal)
                 StartupUri = null;
         }
+
+        private bool isDuplicate;
 
         private void Application_Exit(object sender, ExitEventArgs e)
         {

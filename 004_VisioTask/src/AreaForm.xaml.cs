@@ -530,8 +530,10 @@ namespace VisioTask
                 Width = formSettings.width;
                 Height = formSettings.height;
             }
-            subtasksHeight = Height;
+            double height = Height;
             ShowSubtasks(formSettings.subtaskVisible || dataGridSubtasks.SelectedItem != null);
+            // Hiding the subtasks stores ActualHeight, which does not show the height set above yet.
+            subtasksHeight = height;
             if (formSettings.width == 0)
             {
                 return;

@@ -1283,7 +1283,7 @@ namespace VisioTask
             {
                 if (File.Exists(fid.fileName))
                 {
-                    ProcessStartInfo info = new ProcessStartInfo(fid.fileName);
+                    ProcessStartInfo info = new ProcessStartInfo(fid.fileName) { UseShellExecute = true };
                     Process p = new Process();
                     p.StartInfo = info;
                     p.Start();
@@ -1292,7 +1292,7 @@ namespace VisioTask
                 {
                     if (instance.FindNotExistedFile(fid))
                     {
-                        ProcessStartInfo info = new ProcessStartInfo(fid.fileName);
+                        ProcessStartInfo info = new ProcessStartInfo(fid.fileName) { UseShellExecute = true };
                         Process p = new Process();
                         p.StartInfo = info;
                         p.Start();
@@ -1316,7 +1316,7 @@ namespace VisioTask
                 string tempPath = System.IO.Path.GetTempPath();
                 string tempFileName = tempPath + GetAttachmentFileName(attachment);
                 attachment.SaveAsFile(tempFileName);
-                ProcessStartInfo info = new ProcessStartInfo(tempFileName);
+                ProcessStartInfo info = new ProcessStartInfo(tempFileName) { UseShellExecute = true };
                 Process p = new Process();
                 p.StartInfo = info;
                 p.Start();

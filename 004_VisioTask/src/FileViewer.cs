@@ -22,7 +22,7 @@ namespace VisioTask
                     {
                         // With a bare path, the shell opens the file in its associated program. If
                         // starting fails, the error is logged, not thrown.
-                        Process process = new Process {StartInfo = new ProcessStartInfo(fid.fileName)};
+                        Process process = new Process {StartInfo = new ProcessStartInfo(fid.fileName) {UseShellExecute = true}};
                         process.Start();
                     }
                     catch (Exception ex)

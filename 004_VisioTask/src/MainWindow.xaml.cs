@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows;
@@ -54,6 +55,8 @@ namespace VisioTask
                 // owner.
                 splashWindow = new SplashWindow();
                 splashWindow.Show();
+                // Set before the loading, which keeps the UI thread busy until the splash closes.
+                splashWindow.SetRegisteredInfo();
                 startupLoadingForm = new StartupLoadingForm();
                 startupLoadingForm.Show();
 
@@ -110,7 +113,6 @@ namespace VisioTask
             try
             {
                 areasManager.LoadAllData();
-                splashWindow.SetRegisteredInfo();
                 RecycleManager.instance.LoadAllData();
                 FileManager.instance.LoadAllData();
                 Publisher.publisher.RedrawAreasEvent("MainWindow.Window_ContentRendered", false);
@@ -490,11 +492,17 @@ namespace VisioTask
                     {
                         areaCtrl = new AreaCtrl(areasManager.priorityControls, areasManager);
                         areaCtrl.Load(recycleData.objectId);
+                        // A task recycled in an earlier session got none of the loaded mail; it
+                        // takes its own here, and its files once it is listed.
+                        string areaGuid = areaCtrl.areaInfo.areaGuid;
+                        areaCtrl.AddGroupedData(MailManager.mailManager.allGroupList.Where(t => t.areaGuid == areaGuid).ToList(),
+                            MailManager.mailManager.allMailList.Where(t => t.areaGuid == areaGuid).ToList());
                     }
                     areaCtrl.areaInfo.inRecycle = false;
                     if (!areasManager.areasCtrlList.Contains(areaCtrl))
                     {
                         areasManager.areasCtrlList.Add(areaCtrl);
+                        FileManager.instance.fileLinkList.ForEach(areasManager.AddFileLinkDataToArea);
                     }
                     areasManager.SaveArea(areaCtrl);
                     areaCtrl.RestoreFromRecycle(rddd, tsi);
@@ -668,6 +676,18 @@ namespace VisioTask
                     {
                         ((MailGroupsWindow)form).IsToolTipsEnabled = enabled;
                         ((MailGroupsWindow)form).MailGroupsManagerCntr.IsToolTipsEnabled = enabled;
+                    }
+                    else if (form is AreaForm)
+                    {
+                        ((AreaForm)form).SetApplicationToolTipsEnabled();
+                    }
+                    else if (form is FileListForm)
+                    {
+                        ((FileListForm)form).SetApplicationToolTipsEnabled();
+                    }
+                    else if (form is SearchForm)
+                    {
+                        ((SearchForm)form).SetApplicationToolTipsEnabled();
                     }
                 }
             }
