@@ -98,6 +98,14 @@ namespace DataViewModels
             get { return _model.MailsCount; }
         }
 
+        /// <summary>
+        /// The database keeps the received time in UTC; the list shows it in local time.
+        /// </summary>
+        public DateTime LastMailReceivedTimeLocal
+        {
+            get { return _model.LastMailReceivedTime.ToLocalTime(); }
+        }
+
         public MailTrackingStatus TrackingStatus
         {
             get { return _model.TrackingStatus; }

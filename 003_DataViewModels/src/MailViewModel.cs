@@ -75,6 +75,14 @@ namespace DataViewModels
             get { return _mailModel.ReadStatus; }
         }
 
+        /// <summary>
+        /// The database keeps the received time in UTC; the list shows it in local time.
+        /// </summary>
+        public DateTime ReceivedTimeLocal
+        {
+            get { return _mailModel.ReceivedTime.ToLocalTime(); }
+        }
+
         public MailTrackingStatus TrackingStatus
         {
             get { return _mailModel.TrackingStatus; }
