@@ -75,20 +75,24 @@ namespace VisioTask.Tests.DataViewModels
             return (int)id;
         }
 
+        /// <summary>
+        /// Asks for the item and waits until the pool thread has filled its whole page.
+        /// </summary>
         private static IList<string> PageOf(AsyncVirtualizingCollection<MailGroupModel> groups, int index)
         {
-            using (var loaded = new ManualResetEventSlim())
+            Assert.NotNull(groups[index]);
+            IList<string> guids = null;
+            Assert.True(SpinWait.SpinUntil(() =>
             {
-                EventHandler<ItemsLoadedEventArgs<MailGroupModel>> handler = (sender, e) =>
+                DataPage<MailGroupModel> page;
+                if (!groups.Pages.TryGetValue(index / PageSize, out page) || page.Items.Any(item => item.Data == null))
                 {
-                    if (e.Items.Any(item => item.Index == index)) loaded.Set();
-                };
-                groups.ItemsLoadedEvent += handler;
-                Assert.NotNull(groups[index]);
-                Assert.True(loaded.Wait(10000));
-                groups.ItemsLoadedEvent -= handler;
-                return groups.Pages[index / PageSize].Items.Select(item => item.Data.Guid).ToList();
-            }
+                    return false;
+                }
+                guids = page.Items.Select(item => item.Data.Guid).ToList();
+                return true;
+            }, 10000));
+            return guids;
         }
 
         [Fact]
