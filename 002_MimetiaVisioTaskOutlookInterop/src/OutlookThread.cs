@@ -45,11 +45,7 @@ namespace Mimetia.VisioTask.OutlookInterop
 		public void Stop()
 		{
 			// Exit is queued behind pending tasks, so they run first. Join then waits for the
-			// thread to end. A thread never started has nothing to stop.
-			if (m_thread.ThreadState == ThreadState.Unstarted)
-			{
-				return;
-			}
+			// thread to end.
 			AddTask(new OutlookThreadTask(OutlookThreadTask.TaskType.Exit));
 			m_thread.Join();
 		}

@@ -202,19 +202,14 @@ namespace Mimetia.VisioTask.OutlookInterop
 		public IEnumerable<OutlookItemWrapper> ProcessSearchResults()
 		{
 			// As an iterator, this takes and clears the stored result on the first MoveNext, not
-			// at the call. Enumerate once, after AdvancedSearchCompleteEvent; otherwise it yields
-			// nothing.
+			// at the call. Enumerate once, after AdvancedSearchCompleteEvent; otherwise search is
+			// null.
 			Search search;
 
 			lock (m_syncObj)
 			{
 				search = m_lastSearchResult;
 				m_lastSearchResult = null;
-			}
-
-			if (search == null)
-			{
-				yield break;
 			}
 
 			// Sorted ascending by arrival time. Only MailItem entries are returned, each with a

@@ -33,7 +33,6 @@ namespace VisioTask
 				// The worker starts at once and sleeps on locker until an item is queued.
 				Instance = this;
 				worker = new Thread(Consume);
-				worker.IsBackground = true;
 				worker.Start();
 			}
 			catch (Exception ex)
@@ -464,10 +463,6 @@ namespace VisioTask
 			catch (Exception ex)
 			{
 				ExceptionHandler.HandleException(ex, "SaveQueueService.SaveItem", true);
-				// A failed item still releases the thread that waits for it.
-				(saveItem as DBLoadQueryItem)?.endLoadEvent?.Set();
-				(saveItem as TransactionSaveItem)?.endSaveEvent?.Set();
-				(saveItem as SearchObject)?.endEvent?.Set();
 			}
 		}
 

@@ -265,7 +265,10 @@ namespace VisioTask
 				            MailData headerMailData = mailManager.FindMailDataById(headerMailId);
 				            if (headerMailData != null)
 				            {
-				                mailData = headerMailData;
+                                if (headerMailData.EntryId != mailItem.EntryID)
+				                {
+				                    mailData = headerMailData;
+				                }
 				                mailData.mailDataAlreadyAdded = true;
 				                loadShortItemOnly = true;
 				            }
@@ -555,7 +558,10 @@ namespace VisioTask
                                 MailData headerMailData = mailManager.FindMailDataById(headerMailId);
                                 if (headerMailData != null)
                                 {
-                                    mailData = headerMailData;
+                                    if (headerMailData.EntryId != meetingItem.EntryID)
+                                    {
+                                        mailData = headerMailData;
+                                    }                                    
                                     mailData.mailDataAlreadyAdded = true;
                                 }
                             }
@@ -695,7 +701,10 @@ namespace VisioTask
                                 MailData headerMailData = mailManager.FindMailDataById(headerMailId);
                                 if (headerMailData != null)
                                 {                                    
-                                    mailData = headerMailData;
+                                    if (headerMailData.EntryId != reportItem.EntryID)
+                                    {
+                                        mailData = headerMailData;
+                                    }
                                     mailData.mailDataAlreadyAdded = true;
                                 }
                             }
@@ -1682,12 +1691,12 @@ namespace VisioTask
 						
 					GetMailItemFromOutlook(safemi, mailItem, loadMailList, out errorOccured);
 
-					// When the load produced nothing (the mail is already loaded), nothing is recorded.
-					if (loadMailList.Count == 0)
+					// When the load produced nothing, md stays the new record created above, with
+					// only mailItemType set.
+					if (loadMailList.Count > 0)
 					{
-						return null;
+						md = loadMailList[0];
 					}
-					md = loadMailList[0];
 
 					if (md != null)
 					{						

@@ -35,7 +35,7 @@ namespace VisioTask
         bool result = false;
         try
         {
-          // A COM error with code 0x8001010A repeats GetItemFromID after half a second. Any other COM error
+          // A COM error with code 0x8001010A repeats GetItemFromID at once. Any other COM error
           // ends the loop. For other exceptions, the handler's return value decides whether to try
           // again.
           while (continueTimer)
@@ -92,10 +92,7 @@ namespace VisioTask
                 COMException comExc = (COMException)exc;
                 uint hr = (uint)comExc.ErrorCode;
                 if (hr == 0x8001010A)
-                {
-                  System.Threading.Thread.Sleep(500);
                   continue;
-                }
                 else
                 {
                   continueTimer = false;

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
-using System.Threading;
 using DataProvaiders;
 using VisioTask;
 using Xunit;
@@ -54,14 +52,9 @@ namespace VisioTask.Tests
 
         public void Dispose()
         {
-            // Saves the test queued run on this file before it goes; the transaction's end also
-            // closes the queue's shared connection.
-            if (DBQueryQueue.instance != null)
-            {
-                ManualResetEvent done = new ManualResetEvent(false);
-                DBQueryQueue.instance.TransactionSave(new List<object>(), done, null, null);
-                done.WaitOne(20000);
-            }
+            // The queue is finished as the program finishes it: the saves the test queued run on
+            // this file, then its worker ends. A later test that needs it starts it again.
+            DBQueryQueue.FinalizeQueue();
             DbConnectionBuilder.DbFilePath = _previousPath;
             SQLiteConnection.ClearAllPools();
             try

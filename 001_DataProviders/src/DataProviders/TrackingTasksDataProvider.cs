@@ -369,11 +369,11 @@ namespace DataProviders
                 }
                 cmd.Parameters.Add(new SQLiteParameter("@groupGuid", DbType.String) { Value = Convert.ToString(mailModel.GroupGuid) });
                 DateTime recievedDate = mailModel.ReceivedTime;
-                // The time is cut to the minute and raised to its last millisecond. For example, a
-                // reply at 10:42:17.300 matches tracking mails received up to 10:42:59.999, so a
-                // mail saved in the same minute as its reply still qualifies.
+                // The time is cut to the minute and raised to 59 s 59 ms. For example, a reply at
+                // 10:42:17.300 matches tracking mails received up to 10:42:59.059, so a mail saved
+                // in the same minute as its reply still qualifies.
                 DateTime oneMinuteLaterDate = new DateTime(recievedDate.Year, recievedDate.Month, recievedDate.Day,
-                                                           recievedDate.Hour, recievedDate.Minute, 59, 999);
+                                                           recievedDate.Hour, recievedDate.Minute, 59, 59);
                 cmd.Parameters.Add(new SQLiteParameter("@childReceivedTime", DbType.DateTime){Value = oneMinuteLaterDate});
                 ExecuteNonQuery(cmd);
             }

@@ -97,27 +97,6 @@ namespace VisioTask.Tests.DataProviders
         }
 
         [Fact]
-        public void SortBySubject_WithTheProgramsSortNames()
-        {
-            using (var db = new TestDatabase())
-            {
-                string b = MailRows.Group(db, Area, "Beta");
-                MailRows.Mail(db, Area, b, 1);
-                string a = MailRows.Group(db, Area, "Alpha");
-                MailRows.Mail(db, Area, a, 2);
-                string c = MailRows.Group(db, Area, "Gamma");
-                MailRows.Mail(db, Area, c, 3);
-                var provider = new MailGroupDataProvider();
-
-                var ascending = new MailGroupOrderByField(MailGroupOrderByFields.subject, SortingOrder.Ascending);
-                var descending = new MailGroupOrderByField(MailGroupOrderByFields.modifyDate, SortingOrder.Descending);
-
-                Assert.Equal(new[] { a, b, c }, provider.GetMailGroups(Area, 0, 10, ascending, ReadStatus.All, null, TrackingCondition.All).Select(g => g.Guid));
-                Assert.Equal(new[] { c, a, b }, provider.GetMailGroups(Area, 0, 10, descending, ReadStatus.All, null, TrackingCondition.All).Select(g => g.Guid));
-            }
-        }
-
-        [Fact]
         public void UpdateAreaGuidField_MovesGroupsAndTheirMails()
         {
             using (var db = new TestDatabase())

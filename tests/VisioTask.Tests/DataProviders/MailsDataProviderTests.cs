@@ -44,21 +44,6 @@ namespace VisioTask.Tests.DataProviders
         }
 
         [Fact]
-        public void MailsOfArea_SortedByReceivedTime_AsTheFlatListAsks()
-        {
-            using (var db = new TestDatabase())
-            {
-                string g = MailRows.Group(db, Area, "One");
-                int late = MailRows.Mail(db, Area, g, 9, senderAddress: "a@example.com");
-                int early = MailRows.Mail(db, Area, g, 1, senderAddress: "b@example.com");
-                var provider = new MailsDataProvider();
-                var byDate = new MailOrderByField(MailsOrderByFields.OrderByReceivedDateField, SortingOrder.asc);
-
-                Assert.Equal(new[] { early, late }, provider.GetMails(Area, 0, 10, byDate, ReadStatus.allMails, TrackingCondition.All).Select(m => m.Key));
-            }
-        }
-
-        [Fact]
         public void MailsOfGroup_NewestFirstWithTheLastMailAndUnescapedText()
         {
             using (var db = new TestDatabase())

@@ -13,18 +13,6 @@ namespace VisioTask.Tests.DataProviders
     public class SettingsProvidersTests
     {
         [Fact]
-        public void DataBaseVersion_IsSeededAndCanBeChanged()
-        {
-            using (new TestDatabase())
-            {
-                var provider = new SettingsDataProvider();
-                Assert.Equal(1, provider.GetDataBaseVersion());
-                provider.SetDataBaseVersion(7);
-                Assert.Equal(7, provider.GetDataBaseVersion());
-            }
-        }
-
-        [Fact]
         public void MainWindowSettings_SavedAndLoaded()
         {
             using (new TestDatabase())

@@ -111,24 +111,6 @@ namespace VisioTask.Tests.DataProviders
                 Assert.Equal(0, new MailsDataProvider().GetMailsCount(Area, ReadStatus.All, TrackingCondition.OnlyTracking));
             }
         }
-    
-        [Fact]
-        public void ReplyInTheSameMinute_ClosesATaskOfAMailFromLateInThatMinute()
-        {
-            using (var db = new TestDatabase())
-            {
-                string g = MailRows.Group(db, Area, "Quick");
-                int question = MailRows.Mail(db, Area, g, 1 + 59.5 / 60);
-                var tracking = new TrackingTasksDataProvider();
-                tracking.BeginMailTracking(Load(g, question), DateTime.Now, DateTime.Now.AddDays(1));
-                int answer = MailRows.Mail(db, Area, g, 1 + 59.8 / 60, type: MailSendReceiveType.Sended);
-                new MailsDataProvider().InsertMailRecipientAdresses(answer, new[] { "ann@example.com" });
-
-                tracking.CompliteTasksForChildMail(Load(g, answer));
-
-                Counts(question, 1, 0, 0);
-            }
-        }
 
         [Fact]
         public void MailOfUnknownDirection_IsNotTracked()

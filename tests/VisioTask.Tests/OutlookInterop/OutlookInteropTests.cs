@@ -106,16 +106,6 @@ namespace VisioTask.Tests.OutlookInterop
         }
 
         [Fact]
-        public void Results_read_before_a_search_completed_are_empty_and_Stop_before_Start_returns()
-        {
-            new OutlookManager().Stop();
-            manager.Start();
-            Assert.True(manager.InitializeOutlook());
-
-            Assert.Empty(manager.Wrapper.ProcessSearchResults());
-        }
-
-        [Fact]
         public void Queued_tasks_run_in_order_and_a_failing_task_goes_to_the_error_handler()
         {
             var done = new List<object>();

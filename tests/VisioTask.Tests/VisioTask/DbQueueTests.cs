@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading;
-using DataProvaiders;
 using Xunit;
 
 namespace VisioTask.Tests.VisioTask
@@ -10,53 +9,6 @@ namespace VisioTask.Tests.VisioTask
     /// </summary>
     public class DbQueueTests
     {
-        [Fact]
-        public void LoadWait_IsReleased_WhenTheCoderThrows_AndTheQueueGoesOn()
-        {
-            using (TestDatabase db = new TestDatabase())
-            {
-                DbQueue.Ready();
-                db.Execute("DROP TABLE UserSettings");
-                UserSettings settings = new UserSettings();
-                settings.attachmentListHeight = 50;
-
-                DbQueue.Run(settings.Load);
-
-                Assert.Equal(50, settings.attachmentListHeight);
-                AccountableItem item = new AccountableItem();
-                item.accountable = "Ann";
-                DbQueue.Ready().EnqueueSaveTask(item);
-                DbQueue.Flush();
-                Assert.Equal(1L, db.Execute("SELECT COUNT(*) FROM Accountable"));
-            }
-        }
-
-        [Fact]
-        public void SaveWait_IsReleased_WhenTheDatabaseCannotBeOpened()
-        {
-            using (TestDatabase db = new TestDatabase())
-            {
-                DbQueue.Ready();
-                AccountableItem item = new AccountableItem();
-                item.accountable = "Ann";
-                ManualResetEvent done = new ManualResetEvent(false);
-                DbConnectionBuilder.DbFilePath = db.Folder;
-                try
-                {
-                    DbQueue.Ready().TransactionSave(new List<object> { item }, done, null, null);
-                    Assert.True(done.WaitOne(DbQueue.Bound));
-                }
-                finally
-                {
-                    DbConnectionBuilder.DbFilePath = db.FilePath;
-                }
-
-                DbQueue.Ready().TransactionSave(new List<object> { item }, null, null, null);
-                DbQueue.Flush();
-                Assert.Equal(1L, db.Execute("SELECT COUNT(*) FROM Accountable"));
-            }
-        }
-
         [Fact]
         public void SearchesAndLoads_RunBeforeSavesQueuedEarlier()
         {

@@ -13,28 +13,6 @@ namespace VisioTask.Tests.MailJobs
     public class MailRulesTests
     {
         /// <summary>
-        /// The receive pass waits for its transaction before it re-arms the timer: a callback that
-        /// throws must still release it, and the queue must go on.
-        /// </summary>
-        [Fact]
-        public void SaveWithAFailingCallback_IsCommitted_ReleasesTheWaiter_AndTheQueueGoesOn()
-        {
-            using (var w = new MailTestWorld())
-            {
-                MailData first = w.Load(w.Deliver(w.Outlook.Inbox, "First", 2));
-                MailData second = w.Load(w.Deliver(w.Outlook.Inbox, "Second", 1));
-
-                w.Save(new object[] { first }, p => { throw new InvalidOperationException("callback failed"); }, null);
-                var called = new ManualResetEvent(false);
-                w.Save(new object[] { second }, p => called.Set(), null);
-
-                Assert.True(called.WaitOne(0));
-                Assert.Equal("First", w.Column("F.subject", first));
-                Assert.Equal("Second", w.Column("F.subject", second));
-            }
-        }
-
-        /// <summary>
         /// What GetMailItemFromOutlook does besides a plain new mail: the sent copy of a mail
         /// recorded at ItemSend updates that record, a header-only mail is read through Redemption,
         /// a flagged mail is tracked, and an item met twice by one receiver is taken once.

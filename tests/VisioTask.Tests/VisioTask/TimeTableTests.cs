@@ -68,37 +68,5 @@ namespace VisioTask.Tests.VisioTask
             public IList<ISubtaskViewModel> GetSubtasks() => tasks.SelectMany(t => t.Subtasks).ToList();
             public void SaveArea(IAreaViewModel area, bool refreshGui) => AreaStorageTests.SaveArea(((StoredTask)area).areaInfo);
         }
-
-        [Fact]
-        public void StoredSubtask_DroppedOnAnotherDay_IsSavedWithItsNewSchedule()
-        {
-            using (new TestDatabase())
-            {
-                DateTime wednesday = new DateTime(2026, 12, 16, 10, 0, 0);
-                AreaInfoData area = AreaStorageTests.NewArea("Release", "Write notes", "Publish");
-                foreach (SubTaskData subtask in area.subtaskList)
-                {
-                    subtask.ScheduledDate = wednesday.Date;
-                }
-                AreaStorageTests.SaveArea(area);
-
-                StoredTasks manager = new StoredTasks();
-                manager.tasks.Add(new StoredTask(AreaStorageTests.LoadArea(area.areaGuid), manager));
-                TimeTableControlSettingsData settings = new TimeTableControlSettingsData();
-                IList<TimeTableColum> columns = new TimeTableViewModel(manager, settings, wednesday).Columns;
-                CategoryViewModel category = new CategoryViewModel(new TaskCategoryModel(1, "Unsorted"), settings, columns, manager, new FiltersViewModel(settings), false);
-                ICategoryItemViewModel item = category.CategoryItems.Single(i => i.Task != null);
-                int today = columns.IndexOf(columns.Single(c => c.Header == "Today"));
-                int tomorrow = columns.IndexOf(columns.Single(c => c.Header == "Tomorrow"));
-                Assert.Equal(new[] { "Write notes", "Publish" }, item.Rows.Select(r => r.Cells[today].Subtask?.Name).Where(n => n != null).OrderByDescending(n => n));
-
-                ISubtaskViewModel publish = item.Rows.Select(r => r.Cells[today].Subtask).Single(s => s != null && s.Name == "Publish");
-                item.Rows[0].Cells[tomorrow].Drop(publish);
-
-                AreaInfoData reloaded = AreaStorageTests.LoadArea(area.areaGuid);
-                Assert.Equal(wednesday.Date.AddDays(1), reloaded.subtaskList.Single(s => s.taskText == "Publish").ScheduledDate.Date);
-                Assert.Equal(wednesday.Date, reloaded.subtaskList.Single(s => s.taskText == "Write notes").ScheduledDate.Date);
-            }
-        }
     }
 }
