@@ -236,6 +236,8 @@ namespace VisioTask
                     var provider = new DataProviders.MailsDataProvider();
                     provider.InsertMailRecipientAdresses(md.Key, md.RecipientAddresses, conn);
                 }
+                // A new mail that answers a mail under follow-up ends its tracking tasks.
+                new DataProviders.TrackingTasksDataProvider().CompliteTasksForChildMail(model, conn);
 
                 cmd.Dispose();
                 if (!SQLiteCoder.isTransactionOpen)

@@ -31,7 +31,8 @@ namespace VisioTask
             try
             {
                 worker = new Thread(Consume);
-                // Nothing stops this worker, so it must not keep the process alive at exit.
+                // Only the main window's closing stops this worker (FinalizeQueue), so elsewhere
+                // it must not keep the process alive at exit.
                 worker.IsBackground = true;
                 worker.Start();
             }
@@ -68,6 +69,27 @@ namespace VisioTask
             }
         }
 
+        /// <summary>
+        /// The stop signal goes behind the queued items, so they reach Outlook before the worker
+        /// ends.
+        /// </summary>
+        public static void FinalizeQueue()
+        {
+            try
+            {
+                lock (Instance.locker)
+                {
+                    Instance.queueSync.Add(null);
+                    Monitor.PulseAll(Instance.locker);
+                }
+                Instance.worker.Join();
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, "MailStatusSynchronizationQueue.FinalizeQueue", true);
+            }
+        }
+
         void Consume()
         {
             while (true)
@@ -81,6 +103,10 @@ namespace VisioTask
                     }
                     item = queueSync[0];
                     queueSync.RemoveAt(0);
+                }
+                if (item == null)
+                {
+                    return;
                 }
 
                 try

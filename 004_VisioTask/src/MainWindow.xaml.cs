@@ -176,6 +176,8 @@ namespace VisioTask
                 waitMsg.Show();
 
                 MailManager.mailManager.StopReceiver();
+                // Read-state changes still queued reach Outlook before it is stopped.
+                MailStatusSynchronizationQueue.FinalizeQueue();
                 App.Uninitialize();
                 MailTooltipManager.instance.Dispose();
                 DBQueryQueue.FinalizeQueue();

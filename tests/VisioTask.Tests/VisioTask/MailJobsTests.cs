@@ -245,6 +245,31 @@ namespace VisioTask.Tests.MailJobs
         }
 
         /// <summary>
+        /// Job 7's reply tracking: a received mail under follow-up (as MailViewModel starts it) is
+        /// ended when the user's answer is saved by the receiver's save path.
+        /// </summary>
+        [Fact]
+        public void FollowedUpMail_IsEndedWhenItsAnswerIsSaved()
+        {
+            using (var w = new MailTestWorld())
+            {
+                // Outside a task: a reply stamped with a task's id would ask AreasManager (WPF).
+                var group = new MailGroupData { subject = "Plan", areaGuid = "" };
+                MailData question = Saved(w, w.Load(w.Deliver(w.Outlook.Inbox, "Plan", 10, "Bob")), group);
+                var tracking = new TrackingTasksDataProvider();
+                tracking.BeginMailTracking(new MailsDataProvider().GetMails(group.mailGroupGuid).Single(), DateTime.Now, DateTime.Now.AddDays(2));
+
+                OutlookHelper.ReplyMailClick(question, null);
+                Opened(w, "RE: Plan").Send();
+                Saved(w, w.Load(w.Outlook.SentMail.Items.Single()), group);
+
+                int ended, open, overdue;
+                tracking.LoadMailTasksCount(question.Key, out ended, out open, out overdue);
+                Assert.Equal(new[] { 1, 0, 0 }, new[] { ended, open, overdue });
+            }
+        }
+
+        /// <summary>
         /// A mail recycled and restored (RecycleManager.Recycle and AreaCtrl.RestoreMailFromRecycle
         /// through what they call): the DB flag, the task, and the items moving between Outlook's
         /// folders with their new EntryIDs saved.
