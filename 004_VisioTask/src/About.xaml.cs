@@ -26,6 +26,7 @@ namespace VisioTask {
                 formCaption = "About VisioTask (version " + GetAssemblyMajorVersion() + ")";
 
                 InitializeComponent();
+                textTitle.Text = formCaption;
                 // An owner is needed so that CenterOwner in the XAML centres this window over the
                 // main window.
                 Owner = MainWindow.mainWnd;
@@ -240,14 +241,17 @@ namespace VisioTask {
         }
 
         /// <summary>
-        /// A free copy keeps Buy and Register, as the way to activate it (AreaCtrl and FileManager
-        /// send the user of an expired trial here). A registered copy hides them and moves Check
-        /// updates and History into their places by copying their margins.
+        /// Both branches hide Buy and Register and move Check updates and History into their places
+        /// by copying their margins.
         /// </summary>
         void SetRegisteredStatus() {
             if (SystemManagement.baseStatus == ErrCodesConst.errFreeVersion) {
                 textStatus1.Text = "You are using FREE version of VisioTask. Enjoy!";
                 textStatus2.Text = "We are working hard to make it helpful for you. We very appreciate any your feedback, please drop us an email at info@vendor.example or leave it at www.product-site.example\\contacts.html. Thank you!";
+                buttonBuy.Visibility = Visibility.Hidden;
+                buttonRegister.Visibility = Visibility.Hidden;
+                buttonCheckUpdates.Margin = new Thickness(buttonBuy.Margin.Left, buttonBuy.Margin.Top, buttonBuy.Margin.Right, buttonBuy.Margin.Bottom);
+                buttonHistory.Margin = new Thickness(buttonRegister.Margin.Left, buttonRegister.Margin.Top, buttonRegister.Margin.Right, buttonRegister.Margin.Bottom);
                 if (SystemManagement.CheckIsExpired()) {
                     textStatus1.Text = VtMessages.msgAboutExpired;
                     textStatus2.Text = VtMessages.msgAboutExpired2;

@@ -143,7 +143,9 @@ namespace VisioTask
                 {
                     try
                     {
-                        MailManager.mailManager.StartReceiver();
+                        // An expired trial receives no mail (VtMessages.msgAboutExpired).
+                        if (!SystemManagement.CheckIsExpired())
+                            MailManager.mailManager.StartReceiver();
                         Publisher.publisher.RedrawAreasEvent("AfterMailManagerLoaded", false);
                         RefreshOpenedMailLists();
                     }
@@ -564,7 +566,8 @@ namespace VisioTask
         {
             try
             {
-                MailManager.mailManager.ForceMailReceiving();
+                if (!SystemManagement.CheckIsExpired())
+                    MailManager.mailManager.ForceMailReceiving();
             }
             catch (Exception ex)
             {
