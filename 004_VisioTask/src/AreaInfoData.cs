@@ -66,6 +66,8 @@ namespace VisioTask
             CreateDate = DateTime.Now;
             when = DateTime.Now.Date;
             ScheduledDate = DateTime.Now.Date;
+            // A task without subtasks stands in the time table for itself, in this category.
+            CategoryId = DataProviders.TaskCategoriesDataProvider.DefaultCategoryId;
             priority = PriorityConst.Low;
             CategoryesPriority = new Dictionary<int, int>();
             subtaskList = new List<SubTaskData>();

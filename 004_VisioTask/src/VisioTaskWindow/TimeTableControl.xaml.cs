@@ -47,15 +47,51 @@ namespace VisioTask.Controls
             _viewModel = null;
         }
 
-        private void Task_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        /// <summary>
+        /// Each task row hosts the task's card, as the desk does, so that a double click edits the
+        /// task and mails and files dropped on it reach AreaCtrl.OnDropDataItem. The card stands in
+        /// the task's TimeTableAreaVisual while the row is shown. The row's own name scope takes
+        /// the name the card registers.
+        /// </summary>
+        private void TaskCard_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
-                var item = ((FrameworkElement)sender).DataContext as ICategoryItemViewModel;
-                if (e.ClickCount == 2 && item != null && item.Task != null)
+                var row = (Grid)sender;
+                var item = row.DataContext as ICategoryItemViewModel;
+                var areaCtrl = item != null ? item.Task as AreaCtrl : null;
+                if (areaCtrl == null || row.Tag != null)
                 {
-                    item.Task.OpenEditWindow();
+                    return;
                 }
+                NameScope.SetNameScope(row, new NameScope());
+                var visual = new AreaVisual(areaCtrl, row)
+                {
+                    areaContainer = { Height = 62, VerticalAlignment = VerticalAlignment.Top }
+                };
+                visual.areaContainer.Visibility = Visibility.Visible;
+                row.Tag = visual;
+                areaCtrl.TimeTableAreaVisual.Add(visual);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex);
+            }
+        }
+
+        private void TaskCard_Unloaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var row = (Grid)sender;
+                var visual = row.Tag as AreaVisual;
+                if (visual == null)
+                {
+                    return;
+                }
+                row.Tag = null;
+                visual.DisposeControl();
+                visual.areaCtrl.RemoveTimeTableViauslList(visual);
             }
             catch (Exception ex)
             {

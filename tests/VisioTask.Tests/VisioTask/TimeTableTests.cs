@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Windows.Input;
 using DataProviders.Enums;
 using DataProviders.Models;
@@ -15,14 +16,14 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 11: stored subtasks shown in 003's time table through 004's SubtaskViewModel, moved by
-    /// a drop, and the new schedule saved and read back. AreaCtrl and AreasManager hold WPF
-    /// panels and can't be loaded here, so the two classes below take their places with what the
-    /// time table asks of them: AreaCtrl's subtask list and AreasManager.SaveArea's transaction.
+    /// Job 11: stored tasks shown in 003's time table. AreaCtrl and AreasManager hold WPF panels
+    /// and can't be loaded here, so the two classes below take their places with what the time
+    /// table asks of them: AreaCtrl's subtask list (the task itself when it has none) and
+    /// AreasManager.SaveArea's transaction.
     /// </summary>
     public class TimeTableTests
     {
-        sealed class StoredTask : IAreaViewModel
+        sealed class StoredTask : IAreaViewModel, ISubtaskViewModel
         {
             public readonly AreaInfoData areaInfo;
 
@@ -32,7 +33,16 @@ namespace VisioTask.Tests.VisioTask
                 AreaManager = manager;
             }
 
-            public IList<ISubtaskViewModel> Subtasks => areaInfo.subtaskList.Select(s => (ISubtaskViewModel)new SubtaskViewModel(s, this)).ToList();
+            public IList<ISubtaskViewModel> Subtasks
+            {
+                get
+                {
+                    var t = areaInfo.subtaskList.Select(s => (ISubtaskViewModel)new SubtaskViewModel(s, this)).ToList();
+                    return t.Count == 0 ? new List<ISubtaskViewModel> { this } : t;
+                }
+            }
+            public IAreaViewModel ParentTask => this;
+            public int ProgressStatus { get => areaInfo.status; set => areaInfo.status = value; }
             public IAreasManager AreaManager { get; }
             public string Name => areaInfo.task;
             public int CategoryId { get => areaInfo.CategoryId; set => areaInfo.CategoryId = value; }
@@ -67,6 +77,28 @@ namespace VisioTask.Tests.VisioTask
             public IEnumerable<IAreaViewModel> Areas => tasks;
             public IList<ISubtaskViewModel> GetSubtasks() => tasks.SelectMany(t => t.Subtasks).ToList();
             public void SaveArea(IAreaViewModel area, bool refreshGui) => AreaStorageTests.SaveArea(((StoredTask)area).areaInfo);
+        }
+
+        [Fact]
+        public void StoredTaskWithoutSubtasks_IsShownInTheDefaultCategory()
+        {
+            using (new TestDatabase())
+            {
+                DateTime wednesday = new DateTime(2026, 12, 16, 10, 0, 0);
+                AreaInfoData area = AreaStorageTests.NewArea("Release");
+                area.ScheduledDate = wednesday.Date;
+                AreaStorageTests.SaveArea(area);
+
+                StoredTasks manager = new StoredTasks();
+                manager.tasks.Add(new StoredTask(AreaStorageTests.LoadArea(area.areaGuid), manager));
+                TimeTableViewModel timeTable = new TimeTableViewModel(manager, new TimeTableControlSettingsData(), wednesday);
+                Assert.True(SpinWait.SpinUntil(() => timeTable.TimeTableIsEnable, DbQueue.Bound), "the time table was not built");
+
+                ICategoryViewModel unsorted = timeTable.Categoryes.Single(c => c.Name == "Unsorted");
+                ICategoryItemViewModel item = unsorted.CategoryItems.Single(i => i.Task != null);
+                int today = timeTable.Columns.IndexOf(timeTable.Columns.Single(c => c.Header == "Today"));
+                Assert.Equal("Release", item.Rows.Select(r => r.Cells[today].Subtask?.Name).Single(n => n != null));
+            }
         }
     }
 }
