@@ -11,7 +11,8 @@ namespace VisioTask
     {
         /// <summary>
         /// Runs on the DB queue, in Drain's transaction: deletes the rows of one recycled task (with
-        /// its subtasks), subtask or mail, text rows first, by the row id looked up from the guid.
+        /// its subtasks, mails and mail groups), subtask or mail, text rows first, by the row id
+        /// looked up from the guid.
         /// Other types are left alone.
         /// </summary>
         public static void DeleteObjectCallback(object param)
@@ -26,6 +27,8 @@ namespace VisioTask
                         "DELETE FROM AreaInfoFTS WHERE [areaId]=@id", "DELETE FROM TaskExpectation WHERE [areaId]=@id",
                         "DELETE FROM AreaCategoryPriority WHERE [areaId]=@id", "DELETE FROM AreaFormSettings WHERE [areaGuid]=@guid",
                         "DELETE FROM SubtaskFTS WHERE [subtaskId] IN (SELECT [subtaskId] FROM SubtaskData WHERE [areaId]=@id)", "DELETE FROM SubtaskData WHERE [areaId]=@id",
+                        "DELETE FROM MailFTS WHERE [mailId] IN (SELECT [mailId] FROM MailData WHERE [areaGuid]=@guid)", "DELETE FROM MailData WHERE [areaGuid]=@guid",
+                        "DELETE FROM MailGroupData WHERE [areaGuid]=@guid",
                         "DELETE FROM AreaInfoData WHERE [areaId]=@id" };
                 }
                 else if (rd.objectType == ObjectType.subtask)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -585,18 +586,7 @@ namespace VisioTask
 							fld.Load(rd.objectId);
 							FileManager.instance.ConnectLink(fld);
 						}
-						fld.Delete(tsi);
-						FileManager.instance.fileLinkList.Remove(fld);
-						if (fld.fileInfo != null && FileManager.instance.GetAnotherLinkToFile(fld) == null)
-						{
-							if (FileManager.FileInVisioTaskFolders(fld) && File.Exists(fld.fileInfo.fileName))
-							{
-								Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(fld.fileInfo.fileName,
-									Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
-							}
-							fld.fileInfo.Delete(tsi);
-							FileManager.instance.fileInfoList.Remove(fld.fileInfo);
-						}
+						DrainFileLink(fld, tsi);
 					}
 					else
 					{
@@ -606,6 +596,23 @@ namespace VisioTask
 							if (md != null)
 							{
 								MailManager.mailManager.recycledMailList.Remove(md);
+							}
+						}
+						else if (rd.objectType == ObjectType.area)
+						{
+							// The task's mails, mail groups (their rows go with the task's in
+							// RecycleDrainSQLiteCoder) and file links go with it.
+							foreach (MailData md in MailManager.mailManager.allMailList.Where(t => t.areaGuid == rd.objectId).ToList())
+							{
+								MailManager.mailManager.allMailList.Remove(md);
+							}
+							foreach (MailGroupData mgd in MailManager.mailManager.allGroupList.Where(t => t.areaGuid == rd.objectId).ToList())
+							{
+								MailManager.mailManager.allGroupList.Remove(mgd);
+							}
+							foreach (FileLinkData fld in FileManager.instance.fileLinkList.Where(t => t.areaGuid == rd.objectId).ToList())
+							{
+								DrainFileLink(fld, tsi);
 							}
 						}
 						tsi.itemsToSave.Add(new CallbackSaveItem(RecycleDrainSQLiteCoder.DeleteObjectCallback, rd));
@@ -622,6 +629,26 @@ namespace VisioTask
 			catch (Exception ex)
 			{
 				ExceptionHandler.HandleException(ex, "Drain", true);
+			}
+		}
+
+		/// <summary>
+		/// Deletes a link for good; a file that no task links any more loses its record too, and
+		/// goes to the Windows recycle bin if it is in a VisioTask folder.
+		/// </summary>
+		void DrainFileLink(FileLinkData fld, TransactionSaveItem tsi)
+		{
+			fld.Delete(tsi);
+			FileManager.instance.fileLinkList.Remove(fld);
+			if (fld.fileInfo != null && FileManager.instance.GetAnotherLinkToFile(fld) == null)
+			{
+				if (FileManager.FileInVisioTaskFolders(fld) && File.Exists(fld.fileInfo.fileName))
+				{
+					Microsoft.VisualBasic.FileIO.FileSystem.DeleteFile(fld.fileInfo.fileName,
+						Microsoft.VisualBasic.FileIO.UIOption.OnlyErrorDialogs, Microsoft.VisualBasic.FileIO.RecycleOption.SendToRecycleBin);
+				}
+				fld.fileInfo.Delete(tsi);
+				FileManager.instance.fileInfoList.Remove(fld.fileInfo);
 			}
 		}
 

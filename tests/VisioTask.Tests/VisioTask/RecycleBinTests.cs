@@ -6,13 +6,14 @@ using System.Linq;
 using System.Threading;
 using DataProvaiders;
 using DataProviders.Enums;
+using VisioTask.Tests.DataProviders;
 using Xunit;
 
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 6: a task, a subtask and a file link put in the recycle bin, one restored, the bin
-    /// drained, with the records RecycleManager and AreaCtrl queue for it (RecycleManager holds
+    /// Job 6: a task (with a mail and a file link), a subtask and a file link put in the recycle
+    /// bin, one restored, the bin drained, with the records RecycleManager and AreaCtrl queue for it (RecycleManager holds
     /// WPF members, so its steps are taken here through what it calls).
     /// </summary>
     public class RecycleBinTests
@@ -74,7 +75,16 @@ namespace VisioTask.Tests.VisioTask
                 link.fileInfoGuid = file.fileInfoGuid;
                 link.fileInfo = file;
                 link.Save();
+                FileInfoData notes = new FileInfoData();
+                notes.fileName = "/tmp/notes.txt";
+                notes.Save();
+                FileLinkData droppedLink = new FileLinkData();
+                droppedLink.areaGuid = dropped.areaGuid;
+                droppedLink.fileInfoGuid = notes.fileInfoGuid;
+                droppedLink.Save();
                 DbQueue.Flush();
+                MailRows.Mail(db, task.areaGuid, MailRows.Group(db, task.areaGuid, "Kept"), 1);
+                MailRows.Mail(db, dropped.areaGuid, MailRows.Group(db, dropped.areaGuid, "Dropped"), 2);
 
                 // Recycle: the object is flagged and saved, and its record is saved.
                 string session = Guid.NewGuid().ToString();
@@ -127,15 +137,20 @@ namespace VisioTask.Tests.VisioTask
                 Assert.True(restore.endSaveEvent.WaitOne(DbQueue.Bound));
                 Assert.Equal(new[] { "Draft", "Review" }, AreaStorageTests.LoadArea(task.areaGuid).subtaskList.Select(s => s.taskText));
 
-                // Drain (RecycleManager.Drain): the link is connected to its file as loaded at
-                // start, and one transaction deletes the objects and the records.
+                // Drain (RecycleManager.Drain): the links, the recycled one and the dropped task's,
+                // are connected to their files as loaded at start, and one transaction deletes
+                // the objects (the task with its mails and groups) and the records.
                 FileManager files = new FileManager();
                 DbQueue.Load(files);
+                files.ConnectLinks();
                 files.ConnectLink(loadedLink);
                 Assert.Equal("/tmp/report.txt", loadedLink.fileInfo.fileName);
                 TransactionSaveItem drain = new TransactionSaveItem();
-                loadedLink.Delete(drain);
-                loadedLink.fileInfo.Delete(drain);
+                foreach (FileLinkData fld in new[] { loadedLink }.Concat(files.fileLinkList.Where(t => t.areaGuid == dropped.areaGuid)))
+                {
+                    fld.Delete(drain);
+                    fld.fileInfo.Delete(drain);
+                }
                 RecycleData[] rest = { Record(link.fileLinkGuid, ObjectType.fileLink, task.areaGuid, "", session), Record(dropped.areaGuid, ObjectType.area, "", "", session) };
                 drain.itemsToSave.Add(new CallbackSaveItem(RecycleDrainSQLiteCoder.DeleteObjectCallback, rest[1]));
                 foreach (RecycleData rd in rest)
@@ -149,6 +164,8 @@ namespace VisioTask.Tests.VisioTask
                 Assert.Equal(0L, db.Execute("SELECT COUNT(*) FROM FileLinkData"));
                 Assert.Equal(0L, db.Execute("SELECT COUNT(*) FROM FileInfoData"));
                 Assert.Equal(0L, db.Execute("SELECT COUNT(*) FROM AreaInfoData WHERE [areaGuid]=@g", "@g", dropped.areaGuid));
+                Assert.Equal(new object[] { task.areaGuid, task.areaGuid, "Body text" }, new[] { db.Execute("SELECT group_concat([areaGuid]) FROM MailData"),
+                    db.Execute("SELECT group_concat([areaGuid]) FROM MailGroupData"), db.Execute("SELECT group_concat([body]) FROM MailFTS") });
                 Assert.Equal(0L, db.Execute("SELECT COUNT(*) FROM TaskExpectation WHERE [expectation]='none'"));
                 Assert.Equal(1L, db.Execute("SELECT COUNT(*) FROM AreaInfoFTS"));
                 Assert.Equal(0L, db.Execute("SELECT COUNT(*) FROM SubtaskData WHERE [subtaskGuid]=@g", "@g", dropped.subtaskList[0].subtaskGuid));
