@@ -602,14 +602,8 @@ namespace VisioTask
 						{
 							// The task's mails, mail groups (their rows go with the task's in
 							// RecycleDrainSQLiteCoder) and file links go with it.
-							foreach (MailData md in MailManager.mailManager.allMailList.Where(t => t.areaGuid == rd.objectId).ToList())
-							{
-								MailManager.mailManager.allMailList.Remove(md);
-							}
-							foreach (MailGroupData mgd in MailManager.mailManager.allGroupList.Where(t => t.areaGuid == rd.objectId).ToList())
-							{
-								MailManager.mailManager.allGroupList.Remove(mgd);
-							}
+							MailManager.mailManager.allMailList.RemoveRange(MailManager.mailManager.allMailList.Where(t => t.areaGuid == rd.objectId).ToList());
+							MailManager.mailManager.allGroupList.RemoveRange(MailManager.mailManager.allGroupList.Where(t => t.areaGuid == rd.objectId).ToList());
 							foreach (FileLinkData fld in FileManager.instance.fileLinkList.Where(t => t.areaGuid == rd.objectId).ToList())
 							{
 								DrainFileLink(fld, tsi);

@@ -35,6 +35,22 @@ namespace VisioTask.Tests.VisioTask
             return rd;
         }
 
+        /// <summary>
+        /// A file record and a task's link to it, saved as FileManager.AddFileLinkData saves them.
+        /// </summary>
+        static FileLinkData Link(string areaGuid, string fileName)
+        {
+            FileInfoData file = new FileInfoData();
+            file.fileName = fileName;
+            file.Save();
+            FileLinkData link = new FileLinkData();
+            link.areaGuid = areaGuid;
+            link.fileInfoGuid = file.fileInfoGuid;
+            link.fileInfo = file;
+            link.Save();
+            return link;
+        }
+
         static List<RecycleData> LoadBin(TestDatabase db)
         {
             DataTable table = new DataTable();
@@ -67,21 +83,8 @@ namespace VisioTask.Tests.VisioTask
                 dropped.expectations.Add(new TaskExpectation("none"));
                 AreaStorageTests.SaveArea(task);
                 AreaStorageTests.SaveArea(dropped);
-                FileInfoData file = new FileInfoData();
-                file.fileName = "/tmp/report.txt";
-                file.Save();
-                FileLinkData link = new FileLinkData();
-                link.areaGuid = task.areaGuid;
-                link.fileInfoGuid = file.fileInfoGuid;
-                link.fileInfo = file;
-                link.Save();
-                FileInfoData notes = new FileInfoData();
-                notes.fileName = "/tmp/notes.txt";
-                notes.Save();
-                FileLinkData droppedLink = new FileLinkData();
-                droppedLink.areaGuid = dropped.areaGuid;
-                droppedLink.fileInfoGuid = notes.fileInfoGuid;
-                droppedLink.Save();
+                FileLinkData link = Link(task.areaGuid, "/tmp/report.txt");
+                Link(dropped.areaGuid, "/tmp/notes.txt");
                 DbQueue.Flush();
                 MailRows.Mail(db, task.areaGuid, MailRows.Group(db, task.areaGuid, "Kept"), 1);
                 MailRows.Mail(db, dropped.areaGuid, MailRows.Group(db, dropped.areaGuid, "Dropped"), 2);
