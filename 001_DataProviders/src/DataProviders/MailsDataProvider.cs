@@ -249,8 +249,8 @@ namespace DataProviders
 
                 using (var command = new SQLiteCommand(connection))
                 {
-                    // Any value other than None counts only unread mails.
-                    var readStatus = readMailStatus == ReadStatus.None ? "" : "and md.unread = 1";
+                    // Any value other than None counts only mails whose unread column matches it.
+                    var readStatus = readMailStatus == ReadStatus.None ? "" : $"and md.unread = {(int)readMailStatus}";
 
 
                     command.CommandText = $" select COUNT(*) from MailGroupData mg  JOIN MailData md ON mg.[mailGroupGuid] = md.groupGuid  LEFT JOIN (  SELECT trackingMailId, sum(case when mt.childMailId is not null and md.mailTrackingStatus <> 0 then 1 else 0 end) as endedTasksCount, sum(case when (mt.childMailId is null and mt.endDate > @dateTimeNow) then 1 else 0 end) as notEndedAndNotOverdueTasksCount,  sum(case when (mt.childMailId is null and mt.endDate < @dateTimeNow) then 1 else 0 end) as notEndedAndOverdueTasksCount FROM MailTrackingTask mt  JOIN MailData md ON md.mailId = mt.trackingMailId  group by mt.trackingMailId  ) mt ON md.mailId = mt.trackingMailId  LEFT JOIN  (  SELECT mt.[childMailId],COUNT(mt.[childMailId]) as parentMailsCount  FROM MailTrackingTask mt  JOIN MailData md ON md.[mailId] = mt.[trackingMailId]  WHERE mt.[childMailId] is not null and md.[mailTrackingStatus] <> 0  GROUP BY mt.[childMailId]  ) parentMailsCounter  ON md.[mailId] = parentMailsCounter.childMailId  where mg.[areaGuid] = @areaGuid and md.inRecycle = 0 {readStatus} {searchTrackingStatus}";
