@@ -44,11 +44,7 @@ namespace DataProviders.Models
         public string AreaGuid { get; set; }
 
         private DateTime _lastMailReceivedTate;
-        /// <summary>
-        /// The change notification uses the name LastMailGettingDate, so bindings must listen for
-        /// that name rather than LastMailReceivedTime.
-        /// </summary>
-        public DateTime LastMailReceivedTime { get { return this._lastMailReceivedTate; } set { this._lastMailReceivedTate = value; OnPropertyChanged("LastMailGettingDate"); } }
+        public DateTime LastMailReceivedTime { get { return this._lastMailReceivedTate; } set { this._lastMailReceivedTate = value; OnPropertyChanged("LastMailReceivedTime"); } }
 
         public bool IsUnread { get { return UnreadMailsCount > 0; } }
 
