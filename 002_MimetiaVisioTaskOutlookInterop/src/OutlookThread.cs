@@ -147,9 +147,15 @@ namespace Mimetia.VisioTask.OutlookInterop
 								task.CallbackMethod(task.Parameters);
 								break;
 							case OutlookThreadTask.TaskType.Invoke:
-								task.CallbackMethod(task.Parameters);
-								task.SetCompleted();
-								task.Event.Set();
+								try
+								{
+									task.CallbackMethod(task.Parameters);
+								}
+								finally
+								{
+									task.SetCompleted();
+									task.Event.Set();
+								}
 								break;
 							case OutlookThreadTask.TaskType.Initialize:
 								task.Result = InitializeOutlookBody();
