@@ -170,7 +170,7 @@ namespace Mimetia.VisioTask.OutlookInterop
 
 				// Depth-first, quoted and comma-separated. Folder A with child B gives 'path of
 				// A','path of B'.
-				m_strSearchFolders += "'" + subFolder.FolderPath + "'";
+				m_strSearchFolders += "'" + subFolder.FolderPath.Replace("'", "''") + "'";
 
 				EnumerateFoldersForSearch(subFolder);
 			}

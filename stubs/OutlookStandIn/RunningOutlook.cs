@@ -268,7 +268,7 @@ namespace OutlookStandIn
 
         // ---- AdvancedSearch ----
 
-        private static readonly Regex ScopePath = new Regex(@"'([^']*)'");
+        private static readonly Regex ScopePath = new Regex(@"'((?:[^']|'')*)'");
         private static readonly Regex FilterTerm = new Regex(
             @"^\(?\s*""?urn:schemas:httpmail:datereceived""?\s*(>=|<=|<>|=|>|<)\s*'([^']*)'\s*\)?$",
             RegexOptions.IgnoreCase);
@@ -282,7 +282,7 @@ namespace OutlookStandIn
             var folders = new List<StandInFolder>();
             foreach (Match m in ScopePath.Matches(scope ?? ""))
             {
-                var folder = FindFolder(m.Groups[1].Value);
+                var folder = FindFolder(m.Groups[1].Value.Replace("''", "'"));
                 if (folder == null)
                 {
                     throw Error("The operation failed.", 0x80004005);
