@@ -124,7 +124,7 @@ namespace VisioTask
         {
             get { return _beginTaskCommand ?? (_beginTaskCommand = new DelegateCommand(state => 
             {
-                this.SetProgressStatus(0);
+                this.ProgressStatus = 0;
             })); }
         }
 
@@ -132,7 +132,7 @@ namespace VisioTask
         {
             get { return _completeTaskCommand ?? (_completeTaskCommand = new DelegateCommand(state => 
             {
-                this.SetProgressStatus(1);
+                this.ProgressStatus = 3;
             })); }
         }
 
@@ -1062,6 +1062,7 @@ namespace VisioTask
                         }
                         else
                         {
+                            newIdForMailGroup = "";
                             acceptedMailgroupList.Add(mgd);
                         }
 
