@@ -25,6 +25,7 @@ namespace VisioTask
 
 		private const bool m_bEnqueueStackTrace = false;
 		private const bool m_bDbTaskTrace = true;
+		private bool processingTransaction;
 		
 		private DBQueryQueue()
 		{
@@ -42,6 +43,8 @@ namespace VisioTask
 		}
 		public static void Init()
 		{
+			if (Instance != null)
+				Instance.Dispose();
 			Instance = new DBQueryQueue();
 		}
 		public void Dispose()
@@ -228,14 +231,17 @@ namespace VisioTask
 					SQLiteCoder.BeginTransaction();
 					try
 					{
+						processingTransaction = true;
 						for (int i = 0; i < tsi.itemsToSave.Count; i++)
 						{
 							ProcessQueryItem(tsi.itemsToSave[i]);
 						}
+						processingTransaction = false;
 						SQLiteCoder.CommitTransaction();
 					}
 					catch (Exception ex)
 					{
+						processingTransaction = false;
 						Helpers.Log.WriteError(ex.Message, true);
 						SQLiteCoder.RollbackTransaction();
 					}
@@ -462,6 +468,9 @@ namespace VisioTask
 			}
 			catch (Exception ex)
 			{
+				SignalEndEvent(saveItem);
+				if (processingTransaction)
+					throw;
 				ExceptionHandler.HandleException(ex, "SaveQueueService.SaveItem", true);
 			}
 		}
@@ -504,6 +513,15 @@ namespace VisioTask
 		{
 			if (Instance != null)
 				Instance.Dispose();
+		}
+		private static void SignalEndEvent(object item)
+		{
+			if (item is TransactionSaveItem && ((TransactionSaveItem)item).endSaveEvent != null)
+				((TransactionSaveItem)item).endSaveEvent.Set();
+			else if (item is SearchObject && ((SearchObject)item).endEvent != null)
+				((SearchObject)item).endEvent.Set();
+			else if (item is DBLoadQueryItem && ((DBLoadQueryItem)item).endLoadEvent != null)
+				((DBLoadQueryItem)item).endLoadEvent.Set();
 		}
 		private void DebugTrace(string strMessage)
 		{

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 using Xunit;
@@ -43,6 +44,23 @@ namespace VisioTask.Tests.VisioTask
                 Assert.True(saved.WaitOne(DbQueue.Bound));
                 Assert.True(searchDoneBeforeSave);
                 Assert.True(loadDoneBeforeSave);
+            }
+        }
+
+        [Fact]
+        public void TransactionSave_WithAFailingItem_WritesNothingAndReleasesItsWaiter()
+        {
+            using (TestDatabase db = new TestDatabase())
+            {
+                StrategicObjectiveItem item = new StrategicObjectiveItem();
+                item.strategic = "goal";
+                ManualResetEvent saved = new ManualResetEvent(false);
+                DbQueue.Ready().TransactionSave(
+                    new List<object> { item, new CallbackSaveItem(p => { throw new InvalidOperationException("disk full"); }, null) },
+                    saved, p => { throw new InvalidOperationException("callback failed"); }, null);
+
+                Assert.True(saved.WaitOne(DbQueue.Bound), "the waiter on the save was never released");
+                Assert.Equal(0L, db.Execute("SELECT COUNT(*) FROM StrategicObjective"));
             }
         }
 
