@@ -175,7 +175,7 @@ namespace VisioTask
                 commandObj = new SQLiteCommand(sqliteConnection);
                 commandObj.CommandText = sqlString;
                 commandObj.Parameters.AddWithValue("@fileInfoId", fileInfoDataBaseId);
-                // The FileInfoFTS row takes the rowid of its FileInfoData row, which searches join on.
+                // The FileInfoFTS row takes the rowid of its FileInfoData row.
                 commandObj.Parameters.AddWithValue("@rowid", long.Parse(fileInfoDataBaseId));
                 // Escaped before storing; LoadFromDataRow reverses it.
                 commandObj.Parameters.AddWithValue("@fileName", SQLiteCoder.Escape(fid.fileName) ?? "");
@@ -339,7 +339,7 @@ namespace VisioTask
 
                 string sqlString = "SELECT * FROM FileInfoFTS  as FIFTS " +
                                    "LEFT JOIN FileInfoData as FID " +
-                                   "ON FIFTS.[rowid]=FID.[rowid] " +
+                                   "ON FIFTS.[fileInfoId]=FID.[fileInfoId] " +
                                    "WHERE inRecycle='0' ";
 
                 if (searchParts.Count() > 0)
