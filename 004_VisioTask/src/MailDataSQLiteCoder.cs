@@ -89,7 +89,7 @@ namespace VisioTask
         }
 
         /// <summary>
-        /// Returns the row's mailId as text, or "" when no row has this guid or the lookup fails.
+        /// Returns the row's mailId as text, or "" when no row has this guid; a failed lookup throws.
         /// </summary>
         public static string GetMailDataBaseId(string mailGuid)
         {
@@ -121,8 +121,8 @@ namespace VisioTask
             catch (System.Exception elp)
             {
                 ExceptionHandler.HandleException(elp, "GetMailDataBaseId", true);
+                throw;
             }
-            return "";
         }
 
         /// <summary>
