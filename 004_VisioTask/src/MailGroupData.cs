@@ -275,7 +275,8 @@ namespace VisioTask
         {
             try
             {
-                if (!SQLiteCoder.isTransactionOpen)
+                bool ownsTransaction = !SQLiteCoder.isTransactionOpen;
+                if (ownsTransaction)
                 {
                     SQLiteCoder.OpenConnection();
                     SQLiteCoder.BeginTransaction();
@@ -303,8 +304,11 @@ namespace VisioTask
                         obj = cmd.ExecuteNonQuery();
                     }
                 }
-                SQLiteCoder.CommitTransaction();
-                SQLiteCoder.CloseConnection();
+                if (ownsTransaction)
+                {
+                    SQLiteCoder.CommitTransaction();
+                    SQLiteCoder.CloseConnection();
+                }
             }
             catch (System.Exception elp)
             {
@@ -320,7 +324,8 @@ namespace VisioTask
         {
             try
             {
-                if (!SQLiteCoder.isTransactionOpen)
+                bool ownsTransaction = !SQLiteCoder.isTransactionOpen;
+                if (ownsTransaction)
                 {
                     SQLiteCoder.OpenConnection();
                     SQLiteCoder.BeginTransaction();
@@ -340,8 +345,11 @@ namespace VisioTask
                         cmd.ExecuteNonQuery();
                     }
                 }
-                SQLiteCoder.CommitTransaction();
-                SQLiteCoder.CloseConnection();
+                if (ownsTransaction)
+                {
+                    SQLiteCoder.CommitTransaction();
+                    SQLiteCoder.CloseConnection();
+                }
             }
             catch (System.Exception elp)
             {
