@@ -241,8 +241,8 @@ namespace VisioTask
             {
                 // Create and attach ContextMenu      
                 this.treeViewMailContextMenu = new ContextMenu();
-                this.treeViewMailContextMenu.ContextMenuOpening += new ContextMenuEventHandler(treeViewMailContextMenu_ContextMenuOpening);
-                this.treeViewMailContextMenu.ContextMenuClosing += new ContextMenuEventHandler(treeViewMailContextMenu_ContextMenuClosing);
+                this.treeViewMail.ContextMenuOpening += new ContextMenuEventHandler(treeViewMailContextMenu_ContextMenuOpening);
+                this.treeViewMail.ContextMenuClosing += new ContextMenuEventHandler(treeViewMailContextMenu_ContextMenuClosing);
 
                 MenuItem mi;
                 // Enable Tooltips
@@ -4504,7 +4504,7 @@ namespace VisioTask
                                 foreach (Attachment attach in this.selectedRedemptionAttachments)
                                 {
                                     FileOperationStatus tmpSaveStatus = FileOperationStatus.failed;
-                                    FileInfoData fld = areaCtrl.areaInfo.fileLinkDataList.FindFileInfoByNameAndEntry(selectedFileName, previewSelected.EntryId);
+                                    FileInfoData fld = areaCtrl.areaInfo.fileLinkDataList.FindFileInfoByNameAndEntry(attach.FileName, previewSelected.EntryId);
                                     if (fld == null)
                                     {
                                         tmpSaveStatus = FileManager.SaveOneAttachment(
