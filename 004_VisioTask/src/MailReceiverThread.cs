@@ -1691,8 +1691,12 @@ namespace VisioTask
 						
 					GetMailItemFromOutlook(safemi, mailItem, loadMailList, out errorOccured);
 
-					// When the load produced nothing, md stays the new record created above, with
-					// only mailItemType set.
+					// When the load failed or produced nothing, there is no record to save.
+					if (errorOccured || loadMailList.Count == 0)
+					{
+						return null;
+					}
+
 					if (loadMailList.Count > 0)
 					{
 						md = loadMailList[0];
