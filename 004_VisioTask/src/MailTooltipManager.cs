@@ -226,7 +226,6 @@ namespace VisioTask
             // Window changes must run on the UI thread, and this callback runs on a thread-pool
             // thread.
             MainWindow.mainWnd.Dispatcher.BeginInvoke(a);
-            hideTooltipTimer = null;
           }
         }
       }
@@ -255,7 +254,19 @@ namespace VisioTask
         // One-shot delay: 500 ms when groupGuid is non-empty, otherwise 200 ms. No timer is made
         // when no form is open.
         if (tooltipForm != null)
-          hideTooltipTimer = new Timer(HideTooltipFormTimerProc, md, (md.groupGuid != "" ? 500 : 200), Timeout.Infinite);
+        {
+          Timer newTimer = null;
+          newTimer = new Timer(state =>
+          {
+            HideTooltipFormTimerProc(state);
+            lock (lockObject)
+            {
+              if (hideTooltipTimer == newTimer)
+                hideTooltipTimer = null;
+            }
+          }, md, (md.groupGuid != "" ? 500 : 200), Timeout.Infinite);
+          hideTooltipTimer = newTimer;
+        }
       }
       catch (Exception exc)
       {
