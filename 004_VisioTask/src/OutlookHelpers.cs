@@ -115,7 +115,15 @@ namespace VisioTask
                 // kill the remaining ones
                 for (int i = 0; i < aProc.Length; i++)
                 {
-                    aProc[i].Kill();
+                    try
+                    {
+                        aProc[i].Kill();
+                    }
+                    catch (System.Exception killExc)
+                    {
+                        // The instance may have exited on its own since the query above.
+                        Log.WriteError("CloseOutlook kill : " + killExc, true);
+                    }
                 }
 
 
@@ -859,14 +867,13 @@ namespace VisioTask
                             if (UserSettings.userSettings.alwaysSaveAttachmentBeforeOpening == 1)
                             {
                                 FileOperationStatus ret = FileOperationStatus.failed;
-                                // The lookup uses the selected file name, not at. Once the
-                                // selected attachment has a link, the remaining attachments in the
-                                // loop are not saved. Only the result for the attachment whose
-                                // name matches is kept for the open step.
+                                // The lookup uses each attachment's own file name, so every
+                                // attachment without a link is saved. Only the result for the
+                                // attachment whose name matches is kept for the open step.
                                 foreach (Redemption.Attachment at in selectedRedemptionAttachments)
                                 {
                                     FileOperationStatus atRet = FileOperationStatus.failed;
-                                    FileInfoData fi = areaCtrl.areaInfo.fileLinkDataList.FindFileInfoByNameAndEntry(fileName, mailData.EntryId);
+                                    FileInfoData fi = areaCtrl.areaInfo.fileLinkDataList.FindFileInfoByNameAndEntry(at.FileName, mailData.EntryId);
                                     if (fi == null)
                                     {
                                         atRet = FileManager.SaveOneAttachment(areaCtrl, copyToPath, selectedRedemptionAttachments, at);
