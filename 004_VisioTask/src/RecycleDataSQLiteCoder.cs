@@ -27,6 +27,8 @@ namespace VisioTask
                 rd.deleteDate = DateTime.Parse(dr["deleteDate"].ToString());
                 // The name is escaped on insert, so it must be unescaped here.
                 rd.objectName = SQLiteCoder.UnEscape(dr["objectName"].ToString());
+                int.TryParse(dr["objectSize"].ToString(), out iResult);
+                rd.objectSize = iResult;
                 // Pointers are not stored, so they always come back null for the caller to
                 // resolve.
                 rd.objectPointer = null;
