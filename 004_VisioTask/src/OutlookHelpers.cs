@@ -587,6 +587,7 @@ namespace VisioTask
                         // Only the first frame is used as the list icon.
                         System.IO.MemoryStream ms = new System.IO.MemoryStream();
                         icon.Save(ms);
+                        ms.Position = 0;
                         var decoder = new IconBitmapDecoder(ms, BitmapCreateOptions.None, BitmapCacheOption.Default);
                         fl.iconSource = decoder.Frames[0];
                     }

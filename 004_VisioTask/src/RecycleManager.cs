@@ -104,6 +104,7 @@ namespace VisioTask
 						// Writes the icon in .ico format so that IconBitmapDecoder can read it
 						// back.
 						objectIcon.Save(iconStream);
+						iconStream.Position = 0;
 
 						IconBitmapDecoder ibd = new IconBitmapDecoder(
 						iconStream,
