@@ -110,7 +110,7 @@ namespace VisioTask
         return _beginTaskCommand ?? (_beginTaskCommand = new DelegateCommand(state =>
         {
           // Sets 1, stored as "1/3".
-          SetTaskProgress(1);
+          ProgressStatus = 1;
         }));
       }
     }
@@ -121,7 +121,7 @@ namespace VisioTask
         return _completTaskCommand ?? (_completTaskCommand = new DelegateCommand(state =>
         {
           // Sets 3, stored as "V".
-          SetTaskProgress(3);
+          ProgressStatus = 3;
         }));
       }
     }
