@@ -28,6 +28,7 @@ namespace VisioTask
 
         Window _owner;
         FrameworkElement _placementTarget;
+        EventHandler _opacityChanged;
 
         Form _form;
         public Form OverlayForm { get { return _form; } }
@@ -78,8 +79,7 @@ namespace VisioTask
         }
 
         /// <summary>
-        /// Left and Top are scaled by the ScreenSettings factors, while Width and Height are taken
-        /// unscaled from the element.
+        /// Left, Top, Width and Height are all scaled by the ScreenSettings factors.
         /// </summary>
         private void SetInitialCoordinates()
         {
@@ -90,8 +90,8 @@ namespace VisioTask
 
                 _form.Left = (int)((_owner.Left + pos.X) * ScreenSettings.dpiWidthFactor);
                 _form.Top = (int)((_owner.Top + pos.Y) * ScreenSettings.dpiHeightFactor);
-                _form.Width = (int)size.X;
-                _form.Height = (int)size.Y;
+                _form.Width = (int)(size.X * ScreenSettings.dpiWidthFactor);
+                _form.Height = (int)(size.Y * ScreenSettings.dpiHeightFactor);
             }
             catch (Exception exc)
             {
@@ -160,7 +160,8 @@ namespace VisioTask
                 // every new value onto the Form.
                 var dpd = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(UIElement.OpacityProperty, typeof(Window));
 
-                dpd.AddValueChanged(owner, (param0, param1) => { _form.Opacity = _owner.Opacity; });
+                _opacityChanged = (param0, param1) => { _form.Opacity = _owner.Opacity; };
+                dpd.AddValueChanged(owner, _opacityChanged);
 
 
             }
@@ -348,6 +349,8 @@ namespace VisioTask
         {
             try
             {
+                if (_opacityChanged != null)
+                    System.ComponentModel.DependencyPropertyDescriptor.FromProperty(UIElement.OpacityProperty, typeof(Window)).RemoveValueChanged(_owner, _opacityChanged);
                 _owner.LocationChanged -= new EventHandler(delegateOnSizeLocationChanged);
                 _owner.SizeChanged -= new SizeChangedEventHandler(delegateOnSizeLocationChanged);
                 _owner.Owner.StateChanged -= new EventHandler(delegateMinimizeRestore);
