@@ -7,7 +7,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 5: a task with its subtasks saved in one transaction through the DB queue, as
+    /// A task with its subtasks saved in one transaction through the DB queue, as
     /// AreasManager.SaveArea queues it, and loaded back as AreaCtrl.Load does.
     /// </summary>
     public class AreaStorageTests

@@ -4,7 +4,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 4: the panel of a task card (priority) and its place in the panel (weight), as
+    /// The panel of a task card (priority) and its place in the panel (weight), as
     /// AreaCtrl.CalculatePriority and CalculateWeight work them out from the task's data.
     /// </summary>
     public class DeskTests

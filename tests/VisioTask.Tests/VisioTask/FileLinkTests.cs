@@ -6,7 +6,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 10: a file linked to a task, moved into the task folder and recycled, in FileManager's
+    /// A file linked to a task, moved into the task folder and recycled, in FileManager's
     /// records, and read back as FileManager loads them at start. The steps that take an AreaCtrl
     /// (a WPF-bound class) are taken here through what they call.
     /// </summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Jobs 2 and 12: registration for the installer against the licence server stand-in, and the
+    /// Registration for the installer against the licence server stand-in, and the
     /// trial period, kept in the Settings table that SystemManagement reads.
     /// </summary>
     public class LicenceTests

@@ -14,7 +14,8 @@ using Xunit;
 namespace VisioTask.Tests.MailJobs
 {
     /// <summary>
-    /// One test a mail job (PLAN 1, 3, 7, 8, 9, and the mail recycle bin), through the classes the
+    /// One test a mail job (the start, the first download, receiving, the mail list, replies,
+    /// and the mail recycle bin), through the classes the
     /// program joins them with. What names WPF (SpBox, MainWindow, AreasManager's panels) can't run
     /// here: the receive timer and pass, AddDataCallback, the areas' lists, the windows.
     /// </summary>
@@ -210,7 +211,7 @@ namespace VisioTask.Tests.MailJobs
         }
 
         /// <summary>
-        /// Job 7: a task's mail list reads the groups and mails the receiver saved (001, as
+        /// A task's mail list reads the groups and mails the receiver saved (001, as
         /// MailGroupsListControl pages them); marking them read goes to the DB and to Outlook.
         /// </summary>
         [Fact]
@@ -245,7 +246,7 @@ namespace VisioTask.Tests.MailJobs
         }
 
         /// <summary>
-        /// Job 7's reply tracking: a received mail under follow-up (as MailViewModel starts it) is
+        /// Reply tracking: a received mail under follow-up (as MailViewModel starts it) is
         /// ended when the user's answer is saved by the receiver's save path.
         /// </summary>
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 6: a task (with a mail and a file link), a subtask and a file link put in the recycle
+    /// A task (with a mail and a file link), a subtask and a file link put in the recycle
     /// bin, one restored, the bin drained, with the records RecycleManager and AreaCtrl queue for it (RecycleManager holds
     /// WPF members, so its steps are taken here through what it calls).
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 14: tasks, subtasks, mails and files found by text through DBQueryQueue.EnqueueSearchTask;
+    /// Tasks, subtasks, mails and files found by text through DBQueryQueue.EnqueueSearchTask;
     /// what is in the recycle bin is not found.
     /// </summary>
     public class SearchTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Job 13: the user's settings and the layouts of the task and mail list windows, saved and
+    /// The user's settings and the layouts of the task and mail list windows, saved and
     /// read back through the DB queue as the windows do.
     /// </summary>
     public class SettingsTests
