@@ -1,5 +1,5 @@
 // Stands in for the Outlook primary interop assembly (Microsoft.Office.Interop.Outlook), which
-// can't be had here: only the types and members that 002 and 004 call, declared as interfaces
+// can't be had here: only the types and members that MimetiaVisioTaskOutlookInterop and VisioTask call, declared as interfaces
 // as the interop assembly declares them, with ApplicationClass the one creatable class. The
 // objects behind them are the in-memory running Outlook of OutlookStandIn.RunningOutlook.
 using System;

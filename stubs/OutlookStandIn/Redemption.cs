@@ -1,5 +1,5 @@
 // Stands in for Redemption (the COM library behind the Redemption.Safe* ProgIDs), which can't
-// be had here: only the types and members that 002 and 004 call. Objects come from
+// be had here: only the types and members that MimetiaVisioTaskOutlookInterop and VisioTask call. Objects come from
 // Application.CreateObject("Redemption.SafeMailItem" / "SafeMeetingItem" / "SafeReportItem" /
 // "SafeCurrentUser") and read the same in-memory items as the Outlook objects do.
 using System.Collections;

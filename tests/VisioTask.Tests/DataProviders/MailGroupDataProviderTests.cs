@@ -9,8 +9,8 @@ using Xunit;
 namespace VisioTask.Tests.DataProviders
 {
     /// <summary>
-    /// The mail groups of a task, as the group list (003 MailGroupsProvaider) and the drop of
-    /// groups onto another task (004 AreaCtrl) call them.
+    /// The mail groups of a task, as the group list (DataViewModels MailGroupsProvaider) and the drop of
+    /// groups onto another task (VisioTask AreaCtrl) call them.
     /// </summary>
     public class MailGroupDataProviderTests
     {

@@ -7,7 +7,7 @@ namespace VisioTask.Tests.DataProviders
 {
     /// <summary>
     /// Writes mail groups and mails with the same statements and value forms as the program
-    /// (004 MailGroupData.Insert and MailDataSQLiteCoder.Insert): escaped text, 0/1 flags as text,
+    /// (VisioTask MailGroupData.Insert and MailDataSQLiteCoder.Insert): escaped text, 0/1 flags as text,
     /// receivedTime as UTC text with seven fractional digits, and a MailFTS row sharing the rowid.
     /// </summary>
     internal static class MailRows

@@ -11,8 +11,8 @@ using Xunit;
 namespace VisioTask.Tests.DataProviders
 {
     /// <summary>
-    /// Mails of a task and of a group, as the mail lists (003), the tooltip (004 MailTooltipWindow),
-    /// the recycle bin (004 RecycleManager, AreaCtrl) and mail saving (004 MailDataSQLiteCoder)
+    /// Mails of a task and of a group, as the mail lists (DataViewModels), the tooltip (VisioTask MailTooltipWindow),
+    /// the recycle bin (VisioTask RecycleManager, AreaCtrl) and mail saving (VisioTask MailDataSQLiteCoder)
     /// call them.
     /// </summary>
     public class MailsDataProviderTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace VisioTask.Tests.DataProviders
 {
     /// <summary>
-    /// Reply tracking, as 003 MailViewModel.ChangeTrackingStatusAsync starts and ends it and as
+    /// Reply tracking, as DataViewModels MailViewModel.ChangeTrackingStatusAsync starts and ends it and as
     /// received replies close it.
     /// </summary>
     public class TrackingTasksDataProviderTests

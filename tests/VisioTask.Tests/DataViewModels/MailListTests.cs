@@ -15,9 +15,9 @@ using Xunit;
 namespace VisioTask.Tests.DataViewModels
 {
     /// <summary>
-    /// The mail lists of 003 through the classes they call: MailGroupsProvaider, MailGroupViewModel
+    /// The mail lists of DataViewModels through the classes they call: MailGroupsProvaider, MailGroupViewModel
     /// and MailViewModel hold WPF values (Color, Thickness) and can't be loaded here, so the
-    /// virtual list pages 001's groups as MailGroupsProvaider fetches them, and the 001 calls are
+    /// virtual list pages DataProviders' groups as MailGroupsProvaider fetches them, and the DataProviders calls are
     /// made with the arguments the view models pass.
     /// </summary>
     public class MailListTests

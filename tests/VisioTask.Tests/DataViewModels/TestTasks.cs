@@ -10,7 +10,7 @@ using DataViewModels.Interfaces;
 namespace VisioTask.Tests.DataViewModels
 {
     /// <summary>
-    /// Task and subtask for the time table tests, in one class as 004's AreaCtrl is both.
+    /// Task and subtask for the time table tests, in one class as VisioTask's AreaCtrl is both.
     /// </summary>
     internal sealed class TestTask : IAreaViewModel, ISubtaskViewModel
     {

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace VisioTask.Tests.OutlookInterop
 {
-    /// <summary>Collects what 002 reports through its error channel.</summary>
+    /// <summary>Collects what MimetiaVisioTaskOutlookInterop reports through its error channel.</summary>
     internal class RecordingErrorHandler : IErrorHandler
     {
         public readonly List<string> Messages = new List<string>();

@@ -104,7 +104,7 @@ namespace VisioTask.Tests.MailJobs
             }
         }
 
-        /// <summary>The reading of 005 MainWindow.InitialLoadingThreadProc.</summary>
+        /// <summary>The reading of VisioTaskInstaller MainWindow.InitialLoadingThreadProc.</summary>
         private static string[] ReadAsTheInstaller(string file)
         {
             using (XmlReader reader = XmlReader.Create(file))
@@ -211,7 +211,7 @@ namespace VisioTask.Tests.MailJobs
         }
 
         /// <summary>
-        /// A task's mail list reads the groups and mails the receiver saved (001, as
+        /// A task's mail list reads the groups and mails the receiver saved (DataProviders, as
         /// MailGroupsListControl pages them); marking them read goes to the DB and to Outlook.
         /// </summary>
         [Fact]
@@ -229,7 +229,7 @@ namespace VisioTask.Tests.MailJobs
                 MailGroupModel listed = Assert.Single(groups.GetMailGroups("area-A", 0, 10, order, ReadStatus.All, null, TrackingCondition.All));
                 Assert.Equal(new object[] { "Plan", 2, 2, "Carl" }, new object[] { listed.Subject, listed.MailsCount, listed.UnreadMailsCount, listed.LastMailSender });
 
-                // MailGroupsListControl.ChangeMailsReadStatus: the view model's 001 update, then Outlook.
+                // MailGroupsListControl.ChangeMailsReadStatus: the view model's DataProviders update, then Outlook.
                 var provider = new MailsDataProvider();
                 IEnumerable<MailModel> models = provider.GetMails(group.mailGroupGuid).ToList();
                 provider.UpdateMailUnreadStatus(ref models, ReadStatus.Read);

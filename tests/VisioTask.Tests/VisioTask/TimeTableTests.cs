@@ -16,7 +16,7 @@ using Xunit;
 namespace VisioTask.Tests.VisioTask
 {
     /// <summary>
-    /// Stored tasks shown in 003's time table. AreaCtrl and AreasManager hold WPF panels
+    /// Stored tasks shown in DataViewModels' time table. AreaCtrl and AreasManager hold WPF panels
     /// and can't be loaded here, so the two classes below take their places with what the time
     /// table asks of them: AreaCtrl's subtask list (the task itself when it has none) and
     /// AreasManager.SaveArea's transaction.

@@ -203,7 +203,7 @@ namespace VisioTask
         }
 
         /// <summary>
-        /// The size and the full-screen state are kept through 001's MainWindowSettingsDataProvider.
+        /// The size and the full-screen state are kept through DataProviders' MainWindowSettingsDataProvider.
         /// </summary>
         private void LoadWindowSettings()
         {

@@ -1,6 +1,6 @@
 -- VisioTask database (pdm.s3db). DbConnectionBuilder runs this script once, when the file does
--- not exist yet. It holds every table and column that the SQL of the data layer (001) and of the
--- program (004) reads or writes. Dates are stored as text, as the code writes them.
+-- not exist yet. It holds every table and column that the SQL of the data layer (DataProviders)
+-- and of the program (VisioTask) reads or writes. Dates are stored as text, as the code writes them.
 -- The *FTS tables are full-text tables; each row shares its rowid with the row of its data table
 -- (MailFTS.rowid = MailData.rowid, FileInfoFTS.rowid = FileInfoData.rowid).
 
@@ -210,14 +210,14 @@ CREATE INDEX IX_MailData_mailGuid ON MailData (mailGuid);
 CREATE INDEX IX_MailTrackingTask_trackingMailId ON MailTrackingTask (trackingMailId);
 CREATE INDEX IX_MailGroupData_mailGroupGuid ON MailGroupData (mailGroupGuid);
 
--- Time-table priority of a task per category (AreaInfoSQLiteCoder, 004).
+-- Time-table priority of a task per category (AreaInfoSQLiteCoder, VisioTask).
 CREATE TABLE AreaCategoryPriority (
     areaId INTEGER,
     categoryId INTEGER,
     priority INTEGER
 );
 
--- Layout of the mail list window of a task (MailListFormSettingsSQLiteCoder, 004).
+-- Layout of the mail list window of a task (MailListFormSettingsSQLiteCoder, VisioTask).
 CREATE TABLE MailListFormSettings (
     settingsId INTEGER PRIMARY KEY,
     areaGuid TEXT,

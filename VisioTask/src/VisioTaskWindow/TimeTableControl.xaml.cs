@@ -13,7 +13,7 @@ namespace VisioTask.Controls
 {
     /// <summary>
     /// The time table: one expander per task category, in it one block of rows per task, one cell
-    /// per date column. It shows 003's TimeTableViewModel. A subtask is moved by dragging its cell
+    /// per date column. It shows DataViewModels' TimeTableViewModel. A subtask is moved by dragging its cell
     /// onto another cell: the target cell takes it (IDropable.Drop) and the source cell lets it go
     /// (IDragable.Remove).
     /// </summary>
