@@ -1697,10 +1697,7 @@ namespace VisioTask
 						return null;
 					}
 
-					if (loadMailList.Count > 0)
-					{
-						md = loadMailList[0];
-					}
+					md = loadMailList[0];
 
 					if (md != null)
 					{						
