@@ -120,7 +120,7 @@ namespace VisioTask
                 else{
                     sqliteConnection = SQLiteCoder.sqliteConnection;
                 }
-                string sqlRequest = "UPDATE SubtaskData SET [areaId]=@areaId, [eventSource]=@eventSource, [dateOpen]=@dateOpen, [who]=@who, [when]=@when, [status]=@status, [order]=@order, [inRecycle]=@inRecycle, [scheduledDate] = @scheduledDate, [categoryId] = @categoryId, [timeTablePriority] = @timeTablePriority WHERE [subtaskId]=@subtaskId";
+                string sqlRequest = "UPDATE SubtaskData SET [areaId]=@areaId, [eventSource]=@eventSource, [dateOpen]=@dateOpen, [who]=@who, [when]=@when, [status]=@status, [order]=@order, [inRecycle]=@inRecycle, [scheduledDate] = @scheduledDate, [completedDate] = @completedDate, [categoryId] = @categoryId, [timeTablePriority] = @timeTablePriority WHERE [subtaskId]=@subtaskId";
                 // Fixed-width sortable text, with seven fractional digits to keep full tick
                 // precision.
                 string dateOpen = subtask.CreateDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
@@ -140,6 +140,7 @@ namespace VisioTask
                 // Written in the fixed format of dateOpen and when, which Load reads back with
                 // DateTime.Parse in any culture.
                 sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
+                sqlComm.Parameters.AddWithValue("@completedDate", subtask.CompliteDate.HasValue ? subtask.CompliteDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff") : "");
                 sqlComm.Parameters.AddWithValue("@categoryId", subtask.CategoryId);
                 sqlComm.Parameters.AddWithValue("@timeTablePriority", subtask.TimeTablePriority);
                 object resId = sqlComm.ExecuteScalar();
@@ -173,7 +174,7 @@ namespace VisioTask
                 else{
                     sqliteConnection = SQLiteCoder.sqliteConnection;
                 }
-                string sqlRequest = "INSERT INTO SubtaskData ([subtaskGuid], [areaId], [eventSource], [dateOpen], [who], [when], [status], [order], [inRecycle],[scheduledDate],[categoryId], [timeTablePriority]) VALUES (@subtaskGuid, @areaId, @eventSource, @dateOpen, @who, @when, @status, @order, @inRecycle,@scheduledDate,@categoryId, @timeTablePriority)";
+                string sqlRequest = "INSERT INTO SubtaskData ([subtaskGuid], [areaId], [eventSource], [dateOpen], [who], [when], [status], [order], [inRecycle],[scheduledDate],[completedDate],[categoryId], [timeTablePriority]) VALUES (@subtaskGuid, @areaId, @eventSource, @dateOpen, @who, @when, @status, @order, @inRecycle,@scheduledDate,@completedDate,@categoryId, @timeTablePriority)";
                 string dateOpen = subtask.CreateDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
                 string dueDate = subtask.dueDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff");
                 SQLiteCommand sqlComm = new SQLiteCommand(sqliteConnection);
@@ -188,6 +189,7 @@ namespace VisioTask
                 sqlComm.Parameters.AddWithValue("@order", subtask.order);
                 sqlComm.Parameters.AddWithValue("@inRecycle", (subtask.inRecycle ? 1 : 0).ToString());
                 sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
+                sqlComm.Parameters.AddWithValue("@completedDate", subtask.CompliteDate.HasValue ? subtask.CompliteDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff") : "");
                 sqlComm.Parameters.AddWithValue("@categoryId", subtask.CategoryId);
                 sqlComm.Parameters.AddWithValue("@timeTablePriority", subtask.TimeTablePriority);
                 object resId = sqlComm.ExecuteScalar();

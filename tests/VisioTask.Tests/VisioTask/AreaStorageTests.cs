@@ -82,6 +82,7 @@ namespace VisioTask.Tests.VisioTask
                 draft.CategoryId = 3;
                 draft.ScheduledDate = new DateTime(2027, 3, 1);
                 draft.TimeTablePriority = 7;
+                draft.CompliteDate = new DateTime(2027, 3, 2);
                 SaveArea(area);
 
                 AreaInfoData loaded = LoadArea(area.areaGuid);
@@ -108,17 +109,21 @@ namespace VisioTask.Tests.VisioTask
                 Assert.Equal(3, loadedDraft.CategoryId);
                 Assert.Equal(new DateTime(2027, 3, 1), loadedDraft.ScheduledDate);
                 Assert.Equal(7, loadedDraft.TimeTablePriority);
+                Assert.Equal(new DateTime(2027, 3, 2), loadedDraft.CompliteDate);
+                Assert.Null(loaded.subtaskList[1].CompliteDate);
 
                 // Edited and saved again: the rows are updated, not added.
                 area.task = "Launch v3";
                 area.expectations.RemoveAt(0);
                 draft.taskText = "Final draft";
+                draft.CompliteDate = new DateTime(2027, 3, 5);
                 SaveArea(area);
 
                 loaded = LoadArea(area.areaGuid);
                 Assert.Equal("Launch v3", loaded.task);
                 Assert.Equal(new[] { "Paid invoice" }, loaded.expectations.Select(e => e.expectation));
                 Assert.Equal(new[] { "Final draft", "Review" }, loaded.subtaskList.Select(s => s.taskText));
+                Assert.Equal(new DateTime(2027, 3, 5), loaded.subtaskList[0].CompliteDate);
             }
         }
 
