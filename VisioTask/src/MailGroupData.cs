@@ -273,9 +273,9 @@ namespace VisioTask
         /// </summary>
         public static void UpdateAreaGuid(IEnumerable<string> mailGroupsGuid, string newAreaGuid)
         {
+            bool ownsTransaction = !SQLiteCoder.isTransactionOpen;
             try
             {
-                bool ownsTransaction = !SQLiteCoder.isTransactionOpen;
                 if (ownsTransaction)
                 {
                     SQLiteCoder.OpenConnection();
@@ -312,6 +312,12 @@ namespace VisioTask
             }
             catch (System.Exception elp)
             {
+                // A transaction this call began is rolled back and its connection closed, so
+                // later calls do not take it as still open.
+                if (ownsTransaction && SQLiteCoder.isTransactionOpen)
+                    SQLiteCoder.RollbackTransaction();
+                if (ownsTransaction)
+                    SQLiteCoder.CloseConnection();
                 Helpers.Log.WriteError("MailGroupSQLiteCoder :: UpdateAreaGuid :: " + elp, true);
             }
         }
@@ -322,9 +328,9 @@ namespace VisioTask
         /// </summary>
         public static void DeleteMailGroups(IEnumerable<string> mailGroupsGuids)
         {
+            bool ownsTransaction = !SQLiteCoder.isTransactionOpen;
             try
             {
-                bool ownsTransaction = !SQLiteCoder.isTransactionOpen;
                 if (ownsTransaction)
                 {
                     SQLiteCoder.OpenConnection();
@@ -353,6 +359,11 @@ namespace VisioTask
             }
             catch (System.Exception elp)
             {
+                // As in UpdateAreaGuid.
+                if (ownsTransaction && SQLiteCoder.isTransactionOpen)
+                    SQLiteCoder.RollbackTransaction();
+                if (ownsTransaction)
+                    SQLiteCoder.CloseConnection();
                 Helpers.Log.WriteError("MailGroupDataSQLiteCoder.Delete :: " + elp.ToString(), true);
             }
         }

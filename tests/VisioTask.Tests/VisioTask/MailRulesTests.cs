@@ -141,5 +141,30 @@ namespace VisioTask.Tests.MailJobs
                 Assert.Equal(4, tsi.itemsToSave.Count);
             }
         }
+
+        /// <summary>
+        /// Moving or deleting groups that fails part-way rolls back what it began, so the next
+        /// call runs in its own transaction and commits.
+        /// </summary>
+        [Fact]
+        public void GroupMoveOrDelete_ThatFails_LeavesNoTransactionOpen()
+        {
+            using (var db = new TestDatabase())
+            {
+                db.Execute("INSERT INTO MailGroupData ([mailGroupGuid], [areaGuid]) VALUES ('g1', 'a1'), ('g2', 'a1')");
+                db.Execute("INSERT INTO MailData ([mailGuid], [groupGuid], [areaGuid]) VALUES ('m1', 'g1', 'a1')");
+                db.Execute("CREATE TRIGGER refuseUpdate BEFORE UPDATE ON MailGroupData BEGIN SELECT RAISE(ABORT, 'refused'); END");
+
+                MailGroupSQLiteCoder.UpdateAreaGuid(new[] { "g1" }, "a2");
+                MailGroupSQLiteCoder.DeleteMailGroups(new[] { "g1" });
+
+                Assert.Equal("a1", db.Execute("SELECT [areaGuid] FROM MailData"));
+                Assert.Equal(1L, db.Execute("SELECT COUNT(*) FROM MailGroupData"));
+
+                db.Execute("CREATE TRIGGER refuseDelete BEFORE DELETE ON MailGroupData BEGIN SELECT RAISE(ABORT, 'refused'); END");
+                MailGroupSQLiteCoder.DeleteMailGroups(new[] { "g2" });
+                Assert.False(SQLiteCoder.isTransactionOpen);
+            }
+        }
     }
 }
