@@ -140,7 +140,7 @@ namespace VisioTask
                 // Written in the fixed format of dateOpen and when, which Load reads back with
                 // DateTime.Parse in any culture.
                 sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
-                sqlComm.Parameters.AddWithValue("@completedDate", subtask.CompliteDate.HasValue ? subtask.CompliteDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff") : "");
+                sqlComm.Parameters.AddWithValue("@completedDate", subtask.CompliteDate.HasValue ? SQLiteCoder.FormatDateTime(subtask.CompliteDate.Value) : "");
                 sqlComm.Parameters.AddWithValue("@categoryId", subtask.CategoryId);
                 sqlComm.Parameters.AddWithValue("@timeTablePriority", subtask.TimeTablePriority);
                 object resId = sqlComm.ExecuteScalar();
@@ -189,7 +189,7 @@ namespace VisioTask
                 sqlComm.Parameters.AddWithValue("@order", subtask.order);
                 sqlComm.Parameters.AddWithValue("@inRecycle", (subtask.inRecycle ? 1 : 0).ToString());
                 sqlComm.Parameters.AddWithValue("@scheduledDate", subtask.ScheduledDate.ToString("yyyy-MM-dd HH:mm:ss.fffffff"));
-                sqlComm.Parameters.AddWithValue("@completedDate", subtask.CompliteDate.HasValue ? subtask.CompliteDate.Value.ToString("yyyy-MM-dd HH:mm:ss.fffffff") : "");
+                sqlComm.Parameters.AddWithValue("@completedDate", subtask.CompliteDate.HasValue ? SQLiteCoder.FormatDateTime(subtask.CompliteDate.Value) : "");
                 sqlComm.Parameters.AddWithValue("@categoryId", subtask.CategoryId);
                 sqlComm.Parameters.AddWithValue("@timeTablePriority", subtask.TimeTablePriority);
                 object resId = sqlComm.ExecuteScalar();
